@@ -1,0 +1,190 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Configuration.Install;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
+using Microsoft.Win32;
+
+namespace OutlookAddIn_VSTO
+{
+    /// <summary>
+    /// Marked so the installer tooling runs this class's overrides during setup; without the
+    /// attribute none of Install or Commit would be invoked.
+    /// </summary>
+    [RunInstaller(true)]
+    public class InstallerSetup : Installer
+    {
+        private IContainer components;
+
+        public InstallerSetup()
+        {
+            InitializeComponent();
+        }
+
+        public override void Install(IDictionary stateSaver)
+        {
+            base.Install(stateSaver);
+
+            try
+            {
+                string query_url = this.Context.Parameters["DNSCYTEQUERYURL"];
+                string api_key = this.Context.Parameters["DNSCYTEAPIKEY"];
+                // A parameter the installer did not pass comes back null, which passes this check,
+                // so the settings file can be rewritten with empty values.
+                if (query_url != "" && api_key != "")
+                {
+                    this.AddConfigurationFileDetails(query_url, api_key);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Failed to update the application configuration file: " + ex.Message);
+                // The error is shown first, and Rollback is then called directly on the base
+                // class; the exception is not rethrown.
+                base.Rollback(stateSaver);
+            }
+        }
+
+        public override void Commit(IDictionary savedState)
+        {
+            base.Commit(savedState);
+
+            try
+            {
+                // Commit reads the ...TEXT parameter names, unlike Install, so each step writes
+                // whatever values its own parameters carry.
+                string query_url = this.Context.Parameters["DNSCYTEQUERYURLTEXT"];
+                string api_key = this.Context.Parameters["DNSCYTEAPIKEYTEXT"];
+                if (query_url != "" && api_key != "")
+                {
+                    this.AddConfigurationFileDetails(query_url, api_key);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Failed to update the application configuration file: " + ex.Message);
+                base.Rollback(savedState);
+            }
+        }
+
+        public override void Rollback(IDictionary savedState)
+        {
+            base.Rollback(savedState);
+        }
+        public override void Uninstall(IDictionary savedState)
+        {
+            base.Uninstall(savedState);
+        }
+
+        private void showParameters()
+        {
+            StringBuilder sb = new StringBuilder();
+            if (this.Context.Parameters.Count > 0)
+            {
+                foreach (string key in this.Context.Parameters.Keys)
+                {
+                    sb.AppendFormat("String={0} Value= {1}\n", key, this.Context.Parameters[key]);
+                }
+            }
+            MessageBox.Show(sb.ToString());
+        }
+
+
+        private void AddConfigurationFileDetails(string DNSCYTEQUERYURL="", string DNSCYTEAPIKEY="")
+        {
+            try
+            {
+                // Assumes "assemblypath" holds the add-in assembly path; appending ".config" names
+                // its settings file beside it.
+                string targetDir = this.Context.Parameters["assemblypath"] + ".config";
+
+                XmlDocument doc = new XmlDocument();
+                doc.Load(targetDir);
+                XmlNode node = null;
+                // The last matching child wins; no match leaves node null and nothing is saved.
+                foreach (XmlNode childNode in doc.ChildNodes)
+                {
+                    if (childNode.Name == "configuration")
+                    {
+                        node = childNode;
+                    }
+                }
+                if (node != null)
+                {
+                    XmlNode node2 = null;
+                    foreach (XmlNode childNode in node.ChildNodes)
+                    {
+                        if (childNode.Name == "userSettings")
+                        {
+                            node2 = childNode;
+                        }
+                    }
+                    if (node2 != null)
+                    {
+                        XmlNode node3 = null;
+                        foreach (XmlNode childNode in node2.ChildNodes)
+                        {
+                            if (childNode.Name == "OutlookAddIn_VSTO.Properties.Settings")
+                            {
+                                node3 = childNode;
+                            }
+                        }
+                        // If the settings section is absent, node3 is null and this loop throws,
+                        // which reaches the caller's catch.
+                        foreach (XmlNode node4 in node3.ChildNodes)
+                        {
+                            if (node4.Attributes != null)
+                            {
+                                foreach (XmlAttribute att in node4.Attributes)
+                                {
+                                    // A setting is matched by any attribute whose value equals the
+                                    // setting name.
+                                    switch (att.Value)
+                                    {
+                                        case "DNSCyteQueryURL":
+                                            // Assumes each setting element's first child is a
+                                            // value element holding a text node; an empty value
+                                            // element has no text node and indexing it throws.
+                                            node4.ChildNodes[0].ChildNodes[0].Value = DNSCYTEQUERYURL;
+                                            break;
+                                        case "DNSCyteAPIKey":
+                                            node4.ChildNodes[0].ChildNodes[0].Value = DNSCYTEAPIKEY;
+                                            break;
+                                    }
+
+                                }
+
+                            }
+                        }
+                    }
+
+                    // Saving happens whenever a configuration root exists, even if no matching
+                    // setting was changed.
+                    doc.Save(targetDir);
+                }
+            }
+            catch
+            {
+                throw;
+            }
+
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            components = new Container();
+        }
+    }
+}
