@@ -5,7 +5,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using INI;
-using OutlookAddIn_VSTO.ApplicationLogger;
 
 namespace OutlookAddIn_VSTO
 {
@@ -64,7 +63,7 @@ namespace OutlookAddIn_VSTO
         /// Shared by all writers; each writer's thread reads the DetailLogging flag from it every
         /// cycle.
         /// </summary>
-        private static readonly INIFile settingsFile = new INIFile(Path.Combine(ThisAddIn.LocalAppDataSettingsPath, "settings.ini"));
+        private static readonly INIFile settingsFile = new INIFile(Path.Combine(Globals.ThisAddIn.LocalAppDataSettingsPath, "settings.ini"));
         private object threadLocker;
         private string sourceName;
         private Thread writingThread;
@@ -80,7 +79,7 @@ namespace OutlookAddIn_VSTO
         public LogWriter(string sourceName)
         {
             this.debugMode = false;
-            this.outputPath = Path.Combine(ThisAddIn.LocalAppDataSettingsPath, "Logs");
+            this.outputPath = Path.Combine(Globals.ThisAddIn.LocalAppDataSettingsPath, "Logs");
 
             this.threadLocker = new object();
             this.sourceName = sourceName;

@@ -32,9 +32,7 @@ namespace OutlookAddIn_VSTO
             {
                 string query_url = this.Context.Parameters["DNSCYTEQUERYURL"];
                 string api_key = this.Context.Parameters["DNSCYTEAPIKEY"];
-                // A parameter the installer did not pass comes back null, which passes this check,
-                // so the settings file can be rewritten with empty values.
-                if (query_url != "" && api_key != "")
+                if (!string.IsNullOrEmpty(query_url) && !string.IsNullOrEmpty(api_key))
                 {
                     this.AddConfigurationFileDetails(query_url, api_key);
                 }
@@ -58,7 +56,7 @@ namespace OutlookAddIn_VSTO
                 // whatever values its own parameters carry.
                 string query_url = this.Context.Parameters["DNSCYTEQUERYURLTEXT"];
                 string api_key = this.Context.Parameters["DNSCYTEAPIKEYTEXT"];
-                if (query_url != "" && api_key != "")
+                if (!string.IsNullOrEmpty(query_url) && !string.IsNullOrEmpty(api_key))
                 {
                     this.AddConfigurationFileDetails(query_url, api_key);
                 }

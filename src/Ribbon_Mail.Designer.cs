@@ -6,6 +6,8 @@ namespace OutlookAddIn_VSTO
 
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup groupRibbon;
         internal Microsoft.Office.Tools.Ribbon.RibbonTab tab1;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonRibbonMail;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonRibbonMailAnalyzer;
         public System.Windows.Forms.Timer addinTrackingTimer;
         private System.Windows.Forms.Timer analysisTimer;
         private System.Windows.Forms.Timer addinStartTimer;

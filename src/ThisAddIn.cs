@@ -26,6 +26,71 @@ namespace OutlookAddIn_VSTO
     [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
     public sealed partial class ThisAddIn : OutlookAddInBase
     {
+        #region Add-in state
+        private Outlook.Application application;
+        private Outlook.Inspectors inspectors;
+        private Outlook.Explorer activeExplorer;
+
+        public Logger Logger { get; } = LogManager.GetLogger("OutlookAddIn_VSTO");
+        public string CommonAppDataSettingsPath { get; set; }
+        public string LocalAppDataSettingsPath { get; set; }
+        public string AnalyzedEmailsPath { get; set; }
+        public string SenderCountsPath { get; set; }
+
+        public bool IsInitializationDone { get; set; } = false;
+        public bool AreTaskPanesCreated { get; set; } = false;
+        public bool AreSettingsLoaded { get; set; } = false;
+        public bool TriggerRibbonMailLoadEvent { get; set; } = true;
+        public bool IsAddinDisabled { get; set; } = false;
+
+        public string CurrentEmailEntryId { get; set; } = "";
+        public string RecordedEmailEntryId { get; set; } = "";
+        public string CurrentEmailAccount { get; set; } = "";
+        public string RecordedEmailAccount { get; set; }
+        public string CurrentEmailAccountUserName { get; set; } = "";
+        public Outlook.MailItem CurrentItemAsLegacy { get; set; }
+        public Redemption.RDOMail CurrentItemAsRDO { get; set; }
+        private bool isNewEmailReadyToAnalyze = false;
+        private Task analysisProcessTask = null;
+        public int CurrentLanguageID { get; set; } = CultureInfo.CurrentUICulture.LCID;
+        public string AdvancedSearchScope { get; set; } = "";
+
+        public string TaskPanesDisplayName { get; set; } = Literals.Literals.taskPaneDisplayName;
+        public Microsoft.Office.Tools.CustomTaskPane AnalyzerTaskPane { get; set; }
+        public Microsoft.Office.Tools.CustomTaskPane SummaryTaskPane { get; set; }
+        public AnalyzerTaskPane AnalyzerTaskPaneControl { get; set; }
+        public SummaryTaskPane SummaryTaskPaneControl { get; set; }
+        public System.Collections.Generic.Dictionary<Outlook.Inspector, InspectorWrapper> InspectorWrappers { get; } = new System.Collections.Generic.Dictionary<Outlook.Inspector, InspectorWrapper>();
+
+        /// <summary>
+        /// Called once by the ribbon's start timer: joins the Outlook events, reads the UI language
+        /// and loads the settings and safe senders from the service.
+        /// </summary>
+        public void InitializeAddIn()
+        {
+            try
+            {
+                activeExplorer.SelectionChange += ActiveExplorer_SelectionChange;
+                inspectors.NewInspector += Inspectors_NewInspector;
+                // The tracking timer's searches are answered here; each pane joins its own.
+                application.AdvancedSearchComplete += OutlookHelperFunctions.Application_AdvancedSearchComplete;
+
+                CurrentLanguageID = application.LanguageSettings.get_LanguageID(Office.MsoAppLanguageID.msoLanguageIDUI);
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo(CurrentLanguageID);
+
+                OutlookHelperFunctions.LoadAddInSettings();
+                OutlookAPIFunctions.GetSafeSenders();
+                Logger.Info("ThisAddIn.InitializeAddIn -> AddIn initialized.");
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("ThisAddIn.InitializeAddIn Function - Exception: "
+                    + ex.Message + (ex.InnerException != null ? " - Inner Exception: " + ex.InnerException.Message : ""));
+            }
+            IsInitializationDone = true;
+        }
+        #endregion
+
         #region Outlook Startup
         private void ThisAddIn_Startup(object sender, System.EventArgs e)
         {
@@ -288,6 +353,15 @@ namespace OutlookAddIn_VSTO
 
         #region VSTO generated code
 
+        internal Microsoft.Office.Tools.CustomTaskPaneCollection CustomTaskPanes;
+        internal Outlook.Application Application;
+
+        public ThisAddIn(Microsoft.Office.Tools.Outlook.Factory factory, IServiceProvider serviceProvider)
+            : base(factory, serviceProvider, "AddIn", "ThisAddIn")
+        {
+            Globals.Factory = factory;
+        }
+
         /// <summary>
         /// Required method for Designer support - do not modify
         /// the contents of this method with the code editor.
@@ -451,5 +525,30 @@ namespace OutlookAddIn_VSTO
             }
         }
         #endregion
+    }
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "16.0.0.0")]
+    internal sealed partial class Globals
+    {
+        private static ThisRibbonCollection _ThisRibbonCollection;
+
+        private Globals()
+        {
+        }
+
+        internal static ThisAddIn ThisAddIn { get; set; }
+
+        internal static Microsoft.Office.Tools.Outlook.Factory Factory { get; set; }
+
+        internal static ThisRibbonCollection Ribbons
+        {
+            get
+            {
+                if (_ThisRibbonCollection == null)
+                    _ThisRibbonCollection = new ThisRibbonCollection(Factory.GetRibbonFactory());
+                return _ThisRibbonCollection;
+            }
+        }
     }
 }

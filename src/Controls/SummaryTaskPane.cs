@@ -59,11 +59,12 @@ namespace OutlookAddIn_VSTO.Controls
         }
 
         /// <summary>
-        /// The label elements and the document's Click event only exist once the page has loaded,
-        /// so both are wired here rather than in the constructor.
+        /// The document, its label elements and its Click event only exist once the page has
+        /// loaded, so all are taken and wired here rather than in the constructor.
         /// </summary>
         private void WebBrowserSummaryTaskPane_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
+            webBrowserDocument = WebBrowserSummaryTaskPane.Document;
             WebBrowserSummaryTaskPane.Document.Click += this.WebBrowserSummaryTaskPane_Click;
 
             UpdateHtmlTexts();

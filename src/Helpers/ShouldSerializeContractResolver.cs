@@ -7,7 +7,7 @@ using System.Reflection;
 namespace OutlookAddIn_VSTO.Helpers
 {
     /// <summary>
-    /// Leaves false indicators and empty indicator lists out of EmailTags JSON; every other
+    /// Leaves false indicators and empty indicator lists out of MailTags JSON; every other
     /// property is always written.
     /// </summary>
     public class ShouldSerializeContractResolver : DefaultContractResolver
@@ -17,31 +17,31 @@ namespace OutlookAddIn_VSTO.Helpers
             JsonProperty property = base.CreateProperty(member, memberSerialization);
 
             // The check runs per property at contract-creation time, so only members declared on
-            // EmailTags or its subclasses get the predicate.
-            if (typeof(EmailTags).IsAssignableFrom(member.DeclaringType))
+            // MailTags or its subclasses get the predicate.
+            if (typeof(MailTags).IsAssignableFrom(member.DeclaringType))
             {
                 property.ShouldSerialize = instance =>
                 {
-                    EmailTags emailTags = (EmailTags)instance;
+                    MailTags mailTags = (MailTags)instance;
 
-                    // Each name must match an EmailTags property of the cast type, or the
+                    // Each name must match an MailTags property of the cast type, or the
                     // reflection lookup or the cast throws while serialising.
                     if (boolProps.Contains(property.PropertyName))
                     {
                         // A false flag is omitted; only true indicators appear in the output.
-                        return (bool)emailTags.GetType().GetProperty(property.PropertyName).GetValue(emailTags, null);
+                        return (bool)mailTags.GetType().GetProperty(property.PropertyName).GetValue(mailTags, null);
                     }
                     else if (listProps_0.Contains(property.PropertyName))
                     {
-                        return ((System.Collections.Generic.List<int>)emailTags.GetType().GetProperty(property.PropertyName).GetValue(emailTags, null)).Count > 0;
+                        return ((System.Collections.Generic.List<int>)mailTags.GetType().GetProperty(property.PropertyName).GetValue(mailTags, null)).Count > 0;
                     }
                     else if (listProps_1.Contains(property.PropertyName))
                     {
-                        return ((System.Collections.Generic.List<string>)emailTags.GetType().GetProperty(property.PropertyName).GetValue(emailTags, null)).Count > 0;
+                        return ((System.Collections.Generic.List<string>)mailTags.GetType().GetProperty(property.PropertyName).GetValue(mailTags, null)).Count > 0;
                     }
                     else if (property.PropertyName == "link_number_in_attachment")
                     {
-                        return ((System.Collections.Generic.List<LinkNumberInAttachmentType>)emailTags.GetType().GetProperty(property.PropertyName).GetValue(emailTags, null)).Count > 0;
+                        return ((System.Collections.Generic.List<LinkNumberInAttachmentType>)mailTags.GetType().GetProperty(property.PropertyName).GetValue(mailTags, null)).Count > 0;
                     }
                     else
                     {
@@ -54,7 +54,7 @@ namespace OutlookAddIn_VSTO.Helpers
         }
         
         /// <summary>
-        /// Names listed here must be bool properties on EmailTags.
+        /// Names listed here must be bool properties on MailTags.
         /// </summary>
         readonly string[] boolProps = {
                         "first_time_seen",

@@ -13,6 +13,7 @@ namespace OutlookAddIn_VSTO.Helpers
         {
             var w = base.GetWebRequest(uri);
             w.Timeout = Timeout;
+            w.Headers["api-key"] = Models.AddInSettings.DorvoVikAPIKey;
             return w;
         }
     }

@@ -574,6 +574,12 @@ namespace OutlookAddIn_VSTO.Literals {
             }
         }
         
+        internal static string summaryEmailReceivedBefore {
+            get {
+                return ResourceManager.GetString("summaryEmailReceivedBefore", resourceCulture);
+            }
+        }
+        
         internal static string summaryHeader {
             get {
                 return ResourceManager.GetString("summaryHeader", resourceCulture);

@@ -1,8 +1,8 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using OutlookAddIn_VSTO.Controllers;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -13,6 +13,60 @@ namespace OutlookAddIn_VSTO.Models
 {
     public partial class AddInSettingsProperties
     {
+        private static readonly string assemblyFolder = System.IO.Path.GetDirectoryName(typeof(AddInSettingsProperties).Assembly.Location);
+
+        public string DorvoVikQueryURL { get; set; } = "";
+        public string DorvoVikAPIKey { get; set; } = "";
+        public string AnalyserTaskPaneHtmlUri { get; set; } = System.IO.Path.Combine(assemblyFolder, "AnalyzerTaskPane.html");
+        public string SummaryTaskPaneHtmlUri { get; set; } = System.IO.Path.Combine(assemblyFolder, "SummaryTaskPane.html");
+
+        public string displayName { get; set; } = "";
+        public string agentDisplayName { get; set; } = "";
+        public string agentButtonTitle { get; set; } = "";
+        public string forwarEmail { get; set; } = "";
+        public string subjectPrefix { get; set; } = "";
+        public string afterReportMessage { get; set; } = "";
+        public string trackingKeepaliveTime { get; set; } = "";
+        public bool reporting { get; set; } = false;
+        public bool checkArchivedEmails { get; set; } = false;
+        public bool isAddinDisabled { get; set; } = false;
+        public int first_time_seen { get; set; } = 90;
+        public int clientDeletePeriod { get; set; } = 3;
+
+        public string summaryEmailNotAnalyzed { get; set; } = "";
+        public string summarySuspiciousAttachments { get; set; } = "";
+        public string summarySuspiciousAttachmentsSeverity { get; set; } = "";
+        public string summarySuspiciousLinks { get; set; } = "";
+        public string summarySuspiciousLinksSeverity { get; set; } = "";
+        public string summaryKnownSender { get; set; } = "";
+        public string summaryKnownSenderSeverity { get; set; } = "";
+        public string summaryAttachmentAnalysisError { get; set; } = "";
+        public string summaryAttachmentAnalysisErrorSeverity { get; set; } = "";
+        public string summaryFirstSeenWithLinkOrAttachment { get; set; } = "";
+        public string summaryFirstSeenWithLinkOrAttachmentSeverity { get; set; } = "";
+        public string summaryFirstSeenNoLinkOrAttachment { get; set; } = "";
+        public string summaryFirstSeenNoLinkOrAttachmentSeverity { get; set; } = "";
+        public string summaryEmailWithURL { get; set; } = "";
+        public string summaryEmailWithURLSeverity { get; set; } = "";
+        public string summaryLastMessage { get; set; } = "";
+        public string summaryLastMessageSeverity { get; set; } = "";
+
+        public List<string> deleteCategories { get; set; } = new List<string>();
+        public List<string> notifyCategories { get; set; } = new List<string>();
+        public List<string> exceptBodyDomains { get; set; } = new List<string>();
+        public List<string> suspicious_words { get; set; } = new List<string>();
+        public List<string> suspicious_commands { get; set; } = new List<string>();
+        public List<string> suspicious_attachments { get; set; } = new List<string>();
+        public List<string> suspicious_domains_by_extension { get; set; } = new List<string>();
+        public List<string> suspicious_sender_domain_by_extension { get; set; } = new List<string>();
+        public List<string> suspicious_character_in_domain { get; set; } = new List<string>();
+        public List<string> suspicious_character_in_from_to { get; set; } = new List<string>();
+        public List<IpListType> ipOutOfRange { get; set; } = new List<IpListType>();
+
+        public AddInSettingsProperties()
+        {
+        }
+
         /// <summary>
         /// Builds settings from JSON; empty queryURL or APIKey arguments mean the values currently
         /// held in AddInSettings are used.

@@ -43,7 +43,7 @@ namespace OutlookAddIn_VSTO.Models
                             // is.
                             var emailObj = new SearchResult
                             {
-                                _user = ThisAddIn.ActiveExplorerWrapper.CurrentEmailAccount,
+                                _user = Globals.ThisAddIn.CurrentEmailAccount,
                                 date = mailItem.ReceivedTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"),
                                 sender = mailItem.Sender.SMTPAddress,
                                 subject = mailItem.Subject
@@ -162,7 +162,7 @@ namespace OutlookAddIn_VSTO.Models
                         {
                             var emailObj = new DeletionResult
                             {
-                                _user = ThisAddIn.ActiveExplorerWrapper.CurrentEmailAccount,
+                                _user = Globals.ThisAddIn.CurrentEmailAccount,
                                 date = mailItem.ReceivedTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"),
                                 sender = mailItem.Sender.SMTPAddress,
                                 subject = mailItem.Subject
@@ -171,7 +171,7 @@ namespace OutlookAddIn_VSTO.Models
                             ItemsToBeDeleted.Add(emailObj);
 
                             // Show message about email deleted
-                            System.Windows.Forms.MessageBox.Show(Literals.Literals.automaticDeletionMessage + "\n\n" + Literals.Literals.sender + ": " + mailItem.Sender.SMTPAddress + "\n" + Literals.Literals.subject + ": " + mailItem.Subject, ThisAddIn.TaskPanesDisplayName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+                            System.Windows.Forms.MessageBox.Show(Literals.Literals.automaticDeletionMessage + "\n\n" + Literals.Literals.sender + ": " + mailItem.Sender.SMTPAddress + "\n" + Literals.Literals.subject + ": " + mailItem.Subject, Globals.ThisAddIn.TaskPanesDisplayName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                             mailItem.Delete();
                         }
                     }

@@ -15,7 +15,7 @@ using Microsoft.Office.Tools.Outlook;
 
 namespace OutlookAddIn_VSTO
 {
-    public partial class AnalyserTaskPane : UserControl
+    public partial class AnalyzerTaskPane : UserControl
     {
         /// <summary>
         /// Stays null when the parameterless constructor is used; it is the caption for every
@@ -26,25 +26,29 @@ namespace OutlookAddIn_VSTO
         EmailProperties _emailProperties;
         SummaryProperties _summary;
         /// <summary>
-        /// Taken right after Navigate and never replaced, so all later reads and writes use this
-        /// one document object.
+        /// Taken when the page has loaded (the engine gives no document before), together with the
+        /// page's empty state that ClearAnalyzerTaskPane puts back.
         /// </summary>
-        readonly System.Windows.Forms.HtmlDocument webBrowserDocument;
+        System.Windows.Forms.HtmlDocument webBrowserDocument;
+        string emptyPageHtml;
+
+        /// <summary>
+        /// True once the page has loaded, so the pane can be cleared and filled.
+        /// </summary>
+        public bool IsAnalyzerTaskPaneReady { get; private set; } = false;
 
         #region Constructor
 
         /// <summary>
         /// Errors are logged, not thrown. The pane can therefore exist without its click handler.
         /// </summary>
-        public AnalyserTaskPane()
+        public AnalyzerTaskPane()
         {
             try
             {
                 InitializeComponent();
                 _summary = new SummaryProperties();
                 this.WebBrowserAnalyserTaskPane.Navigate(AddInSettings.Settings.AnalyserTaskPaneHtmlUri);
-                webBrowserDocument = WebBrowserAnalyserTaskPane.Document;
-                webBrowserDocument.Click += WebBrowserAnalyserTaskPane_Click;
             }
             catch (Exception e)
             {
@@ -52,7 +56,7 @@ namespace OutlookAddIn_VSTO
             }
         }
 
-        public AnalyserTaskPane(String displayName)
+        public AnalyzerTaskPane(String displayName)
         {
             try
             {
@@ -60,8 +64,6 @@ namespace OutlookAddIn_VSTO
                 _summary = new SummaryProperties();
                 this._addInDisplayName = displayName;
                 this.WebBrowserAnalyserTaskPane.Navigate(AddInSettings.Settings.AnalyserTaskPaneHtmlUri);
-                webBrowserDocument = WebBrowserAnalyserTaskPane.Document;
-                webBrowserDocument.Click += WebBrowserAnalyserTaskPane_Click;
             }
             catch (Exception e)
             {
@@ -102,7 +104,7 @@ namespace OutlookAddIn_VSTO
             try
             {
                 // ActiveElement is the element under the click. Each button acts at most once per
-                // pane, but the flag is set only after the call returns. If the call throws, the
+                // mail, but the flag is set only after the call returns. If the call throws, the
                 // catch below logs it and the flag stays false.
                 if (isReportedButtonClicked == false && webBrowserDocument.ActiveElement.Id == "report-request-btn-div")
                 {
@@ -117,6 +119,9 @@ namespace OutlookAddIn_VSTO
 
                     isSafeSenderButtonCliked = true;
                 }
+
+                if (webBrowserDocument.ActiveElement.Id == "add-in-info-close-btn-div")
+                    webBrowserDocument.GetElementById("add-in-info-div").Style = "display: none;";
             }
             catch (Exception ee)
             {
@@ -125,49 +130,63 @@ namespace OutlookAddIn_VSTO
         }
         private void WebBrowserAnalyserTaskPane_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
+            webBrowserDocument = WebBrowserAnalyserTaskPane.Document;
             // The about:blank page has an AbsolutePath of "blank"; skipping it means only the real
-            // panel page is analysed.
+            // panel page is used.
             if (webBrowserDocument.Url.AbsolutePath != "blank")
             {
-                try
+                webBrowserDocument.Click += WebBrowserAnalyserTaskPane_Click;
+                emptyPageHtml = webBrowserDocument.Body.InnerHtml;
+                UpdateHtmlTexts();
+                Globals.ThisAddIn.Application.AdvancedSearchComplete += Application_AdvancedSearchComplete;
+                IsAnalyzerTaskPaneReady = true;
+            }
+        }
+
+        /// <summary>
+        /// Analyses the given mail, or the selected one, into this pane: links, domains, the
+        /// delete-category check, then the sender search in the background.
+        /// </summary>
+        public void InitializeAddin(MailItem mailItem = null)
+        {
+            try
+            {
+                // Without loaded settings, the panel shows only the error and skips all
+                // analysis.
+                if (!Globals.ThisAddIn.AreSettingsLoaded)
                 {
-                    // Without loaded settings, the panel shows only the error and skips all
-                    // analysis.
-                    if (!Globals.ThisAddIn.SettingsLoaded)
+                    ShowErrorOnTaskPane(Literals.Literals.gettingSettingsErrorMessage);
+                    return;
+                }
+                // Get properties from selected email
+                _emailProperties = new EmailProperties(mailItem ?? GetCurrentItem());
+
+                ShowLinksOnTaskPane(_emailProperties.links);
+
+                ShowDomainsOnTaskPane(_emailProperties.domains);
+
+                _summary.IsAnyDomainInHarmfulOrNotificationCategory = CheckDomainsForHarmfulAndNotificationCatagories();
+
+                // Set off a new thread to create query and perform search
+                new System.Threading.Thread(() => CreateQueryStringAndPerformSearch(SearchMode.SearchBySender, _emailProperties.sender.email, AddInSettings.Settings.first_time_seen)).Start();   
+            }
+            catch (Exception ee)
+            {
+                Globals.ThisAddIn.Logger.Error("AnalyserTaskPane.webBrowserTaskPane_DocumentCompleted Function - Exception: " + ee.Message + (ee.InnerException != null ? " - Inner Exception: " + ee.InnerException.Message : ""));
+            }
+            finally
+            {
+                // The else binds to the inner if. The pane is hidden only when it exists and
+                // the sender address is null. This block also runs after the early return for
+                // unloaded settings.
+                if (Globals.ThisAddIn.SummaryTaskPane != null)
+                    if (_emailProperties.sender.email != null)
                     {
-                        ShowErrorOnTaskPane(Literals.Literals.gettingSettingsErrorMessage);
-                        return;
-                    }
-                    // Get properties from selected email
-                    _emailProperties = new EmailProperties(GetCurrentItem());
-
-                    ShowLinksOnTaskPane(_emailProperties.links);
-
-                    ShowDomainsOnTaskPane(_emailProperties.domains);
-
-                    _summary.IsAnyDomainInHarmfulOrNotificationCategory = CheckDomainsForHarmfulAndNotificationCatagories();
-
-                    // Set off a new thread to create query and perform search
-                    new System.Threading.Thread(() => CreateQueryStringAndPerformSearch(SearchMode.SearchBySender, _emailProperties.sender.email, AddInSettings.Settings.first_time_seen)).Start();   
-                }
-                catch (Exception ee)
-                {
-                    Globals.ThisAddIn.Logger.Error("AnalyserTaskPane.webBrowserTaskPane_DocumentCompleted Function - Exception: " + ee.Message + (ee.InnerException != null ? " - Inner Exception: " + ee.InnerException.Message : ""));
-                }
-                finally
-                {
-                    // The else binds to the inner if. The pane is hidden only when it exists and
-                    // the sender address is null. This block also runs after the early return for
-                    // unloaded settings.
-                    if (Globals.ThisAddIn.SummaryTaskPane != null)
-                        if (_emailProperties.sender.email != null)
-                        {
-                            UpdateHtmlTexts();
-                            Globals.ThisAddIn.SummaryTaskPane.Visible = true;
-                        }   
-                    else
-                            Globals.ThisAddIn.SummaryTaskPane.Visible = false;
-                }
+                        UpdateHtmlTexts();
+                        Globals.ThisAddIn.SummaryTaskPane.Visible = true;
+                    }   
+                else
+                        Globals.ThisAddIn.SummaryTaskPane.Visible = false;
             }
         }
 
@@ -175,7 +194,7 @@ namespace OutlookAddIn_VSTO
         /// Message boxes appear only when the call comes from the summary pane. From this panel,
         /// only the page label changes.
         /// </summary>
-        public void ReportEmailAndSendNotificationEmail(bool isFunctionCalledFromSummaryTaskPane = false)
+        public void ReportEmailAndSendNotificationEmail(bool isFunctionCalledFromSummaryTaskPane = false, bool isReportedByUser = true, string reportReason = "")
         {
             try
             {
@@ -192,7 +211,7 @@ namespace OutlookAddIn_VSTO
                     // An empty forward address turns off the notification email; the report itself
                     // is still sent.
                     if (AddInSettings.Settings.forwarEmail != "")
-                        CreateAndSendEmailItem(AddInSettings.Settings.subjectPrefix, AddInSettings.Settings.forwarEmail, "");
+                        CreateAndSendEmailItem(AddInSettings.Settings.subjectPrefix, AddInSettings.Settings.forwarEmail, reportReason);
                     
                     webBrowserDocument.GetElementById("report-request-label").InnerHtml = $@"<br><div class=""cc-result2-section cc-text2-section""> <p class=""cc-text-success"">{AddInSettings.Settings.afterReportMessage}</p></div>";
                     if (isFunctionCalledFromSummaryTaskPane)
@@ -232,6 +251,50 @@ namespace OutlookAddIn_VSTO
                 webBrowserDocument.GetElementById("safe-sender-request-btn-div").Style = "display: none";
                 Globals.ThisAddIn.Logger.Error("AnalyserTaskPane.ReportEmailToAddSenderToSafeSenderList Function - Exception: " + e.Message + (e.InnerException != null ? " - Inner Exception: " + e.InnerException.Message : ""));
                 throw;
+            }
+        }
+
+        /// <summary>
+        /// Puts the page back to its empty state and resets the per-mail flags, so the pane can
+        /// show the next mail.
+        /// </summary>
+        public void ClearAnalyzerTaskPane()
+        {
+            try
+            {
+                webBrowserDocument.Body.InnerHtml = emptyPageHtml;
+                UpdateHtmlTexts();
+                _summary = new SummaryProperties();
+                isReportedButtonClicked = false;
+                isSafeSenderButtonCliked = false;
+                isSenderSearchCompleted = false;
+                isItemSearchCompleted = false;
+            }
+            catch (Exception e)
+            {
+                Globals.ThisAddIn.Logger.Error("AnalyzerTaskPane.ClearAnalyzerTaskPane Function - Exception: " + e.Message + (e.InnerException != null ? " - Inner Exception: " + e.InnerException.Message : ""));
+            }
+        }
+
+        /// <summary>
+        /// Shows a notice in place of the analysis; with UpgradeToViewSettings the body with links
+        /// and domains is hidden too.
+        /// </summary>
+        public void ShowInfoToUserOnTaskPane(string message, string header, bool canCloseHeaderInfo = true, bool UpgradeToViewSettings = false)
+        {
+            try
+            {
+                webBrowserDocument.GetElementById("add-in-info-div-header").InnerText = header;
+                webBrowserDocument.GetElementById("add-in-info-result-div").InnerText = message;
+                webBrowserDocument.GetElementById("add-in-info-close-btn-div").Style = canCloseHeaderInfo ? "display: inline;" : "display: none;";
+                webBrowserDocument.GetElementById("add-in-info-div").Style = "display: block;";
+                webBrowserDocument.GetElementById("add-in-summary-div").Style = "display: none;";
+                if (UpgradeToViewSettings)
+                    webBrowserDocument.GetElementById("add-in-body").Style = "display: none;";
+            }
+            catch (Exception e)
+            {
+                Globals.ThisAddIn.Logger.Error("AnalyzerTaskPane.ShowInfoToUserOnTaskPane Function - Exception: " + e.Message + (e.InnerException != null ? " - Inner Exception: " + e.InnerException.Message : ""));
             }
         }
 
@@ -452,6 +515,8 @@ namespace OutlookAddIn_VSTO
                     MessageBox.Show(Literals.Literals.deleteByCategoryMessage, _addInDisplayName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     CurrentItem.Delete();
                 }
+                _summary.IsAnyDomainInHarmfulCategory = _isAnyDomainInDeleteCategories;
+                _summary.IsAnyDomainInNotificationCategory = _isAnyDomainInNotifyCategories;
             }
             catch (Exception e)
             {
@@ -530,6 +595,7 @@ namespace OutlookAddIn_VSTO
                 else
                 {
                     _summary.AreAttachmentAndLinkNotExist = false;
+                    _summary.IsThereAnyLink = _emailProperties.links.Count != 0;
                     Regex regex = new Regex(@"\b(https?|ftp|file):\/\/[-A-Z0-9+&@#\/%?=~_|!:,.;]*[-A-Z0-9+&@#\/%=~_|]\b", RegexOptions.IgnoreCase);
                     foreach (var link in _emailProperties.links)
                     {
@@ -562,6 +628,7 @@ namespace OutlookAddIn_VSTO
                 _summary.IsAnyEmailReceivedFromThisSenderBefore = ((_emailProperties.sender.seen_count_in_time_period > 1) ? 1 : 0) != 0;
                 _summary.IsSenderInfoMismatchTagExist = _emailProperties.tags.sender_info_mismatch;
                 _summary.IsLinkSenderDomainMismatchTagExist = _emailProperties.tags.link_sender_domain_mismatch;
+                _summary.IsSuspiciousAttachmentExisted = _emailProperties.tags.suspicious_attachments.Count != 0 || _emailProperties.tags.suspicious_attachments_by_commands.Count != 0;
                 _summary.AreMismatchTagsExist = (_summary.IsSenderInfoMismatchTagExist && _summary.IsLinkSenderDomainMismatchTagExist);
                 _summary.IsSuspiciousWordExist = (_emailProperties.suspicious_words.Count == 0 ? 0 : 1) != 0;
                 _summary.AreToAndFromSame = _emailProperties.tags.to_and_from_same;
@@ -632,8 +699,8 @@ namespace OutlookAddIn_VSTO
         /// <summary>
         /// Handles every finished search, but acts only on this pane's two searches and only in
         /// order. The sender search must finish first and then starts the item search. Both flags
-        /// are only ever set here and never reset, so each stage runs at most once per pane
-        /// instance. A search counts as one of these only when its Tag equals the SearchMode name.
+        /// are set here and reset only by ClearAnalyzerTaskPane, so each stage runs at most once per
+        /// mail. A search counts as one of these only when its Tag equals the SearchMode name.
         /// </summary>
         private void Application_AdvancedSearchComplete(Search SearchObject)
         {

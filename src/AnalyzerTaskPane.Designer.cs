@@ -1,6 +1,6 @@
 namespace OutlookAddIn_VSTO
 {
-    partial class AnalyserTaskPane
+    partial class AnalyzerTaskPane
     {
         /// <summary> 
         /// Required designer variable.

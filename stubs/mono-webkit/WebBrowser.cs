@@ -1,0 +1,122 @@
+// Stand-in for the browser engine: what Mono's System.Windows.Forms.WebBrowser drives as its "webkit" engine.
+using System;
+using System.IO;
+using System.Net;
+using System.Windows.Forms;
+using Mono.WebBrowser;
+using Mono.WebBrowser.DOM;
+
+#pragma warning disable 67 // events of the interface that this engine never raises
+
+namespace Mono.WebKit
+{
+    /// <summary>
+    /// Mono's Manager creates this class by name from the assembly "mono-webkit" when MONO_BROWSER_ENGINE=webkit.
+    /// Pages are local files parsed by HtmlAgilityPack; their visible text is drawn by <see cref="Canvas"/>.
+    /// </summary>
+    public class WebBrowser : IWebBrowser, INavigation
+    {
+        internal static System.Exception NS() => new NotSupportedException("Not supported by the mono-webkit stand-in");
+
+        Control host;
+        Canvas canvas;
+        Document document;
+        int navigation;
+        bool redrawPending;
+
+        // The WebBrowserBase constructor calls Load with its own (already created) handle.
+        public bool Load(IntPtr handle, int width, int height)
+        {
+            host = Control.FromHandle(handle) ?? throw new InvalidOperationException("No control for handle " + handle);
+            canvas = new Canvas(this) { Dock = DockStyle.Fill };
+            host.Controls.Add(canvas);
+            return true;
+        }
+
+        public IDocument Document => document;
+        internal Document CurrentDocument => document;
+        public INavigation Navigation => this;
+        public bool Initialized => host != null;
+        public bool Offline { get => false; set => throw NS(); }
+        public IWindow Window => throw NS();
+
+        public void Go(string url)
+        {
+            string uri = "about:blank", html = "<html><head></head><body></body></html>";
+            if (!string.IsNullOrEmpty(url) && url != "about:blank")
+            {
+                if (Uri.TryCreate(url, UriKind.Absolute, out var u) && !u.IsFile)
+                {
+                    uri = u.AbsoluteUri;
+                    html = Message("This engine shows local files only: " + url);
+                }
+                else
+                {
+                    string path = Path.GetFullPath(u != null ? u.LocalPath : url);
+                    uri = new Uri(path).AbsoluteUri;
+                    html = File.Exists(path) ? File.ReadAllText(path) : Message("The page cannot be found: " + path);
+                }
+            }
+            int n = ++navigation;
+            LoadStarted?.Invoke(this, new LoadStartedEventArgs(uri, ""));
+            document = new Document(this, uri, html);
+            LoadCommited?.Invoke(this, new LoadCommitedEventArgs(uri));
+            // A later Go (or Stop) before this runs aborts this navigation, as Internet Explorer does.
+            host.BeginInvoke((Action)(() =>
+            {
+                if (n != navigation) return;
+                canvas.Relayout();
+                LoadFinished?.Invoke(this, new LoadFinishedEventArgs(uri));
+            }));
+        }
+
+        static string Message(string text) => "<html><body><p>" + WebUtility.HtmlEncode(text) + "</p></body></html>";
+
+        /// <summary>Called after every DOM change, from any thread; one redraw per burst of changes.</summary>
+        internal void Changed(Document changed)
+        {
+            if (changed != document || redrawPending || host == null || !host.IsHandleCreated) return;
+            redrawPending = true;
+            host.BeginInvoke((Action)(() => { redrawPending = false; canvas.Relayout(); }));
+        }
+
+        public void Go(string url, LoadFlags flags) => Go(url);
+        public void Stop() => navigation++;
+        public void Activate() { }
+        public void Deactivate() { }
+        public void FocusIn(FocusOption focus) { }
+        public void FocusOut() { }
+        public void Resize(int width, int height) { }
+        public void Shutdown() => navigation++;
+
+        public void ExecuteScript(string script) => throw NS();
+        public void Render(byte[] data) => throw NS();
+        public void Render(string html) => throw NS();
+        public void Render(string html, string uri, string contentType) => throw NS();
+        public bool Back() => throw NS();
+        public bool Forward() => throw NS();
+        public void Go(int index) => throw NS();
+        public void Go(int index, bool relative) => throw NS();
+        public void Home() => throw NS();
+        // Mono's control reloads whenever a parent's Enabled changes (a modal dialog opens); the
+        // page is redrawn with its DOM kept, or every message box would wipe the panes.
+        public void Reload() => canvas.Relayout();
+        public void Reload(ReloadOption option) => canvas.Relayout();
+        public bool CanGoBack => throw NS();
+        public bool CanGoForward => throw NS();
+        public int HistoryCount => throw NS();
+
+        public event AlertEventHandler Alert;
+        public event ContextMenuEventHandler ContextMenuShown;
+        public event CreateNewWindowEventHandler CreateNewWindow;
+        public event EventHandler Focus;
+        public event NodeEventHandler KeyDown, KeyPress, KeyUp, MouseClick, MouseDoubleClick, MouseDown, MouseEnter, MouseLeave, MouseMove, MouseUp;
+        public event LoadCommitedEventHandler LoadCommited;
+        public event LoadFinishedEventHandler LoadFinished;
+        public event LoadStartedEventHandler LoadStarted;
+        public event NavigationRequestedEventHandler NavigationRequested;
+        public event ProgressChangedEventHandler ProgressChanged;
+        public event SecurityChangedEventHandler SecurityChanged;
+        public event StatusChangedEventHandler StatusChanged;
+    }
+}

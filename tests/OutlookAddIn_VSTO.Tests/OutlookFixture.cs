@@ -1,0 +1,148 @@
+using OutlookAddIn_VSTO.Models;
+using OutlookHost;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace OutlookAddIn_VSTO.Tests
+{
+    /// <summary>
+    /// The stand-in Outlook with the add-in loaded, on a UI thread of its own, against the web
+    /// service's replacement on a copy of its sample data. Message boxes are closed by a timer and
+    /// their texts kept.
+    /// </summary>
+    public sealed class OutlookFixture : IDisposable
+    {
+        public const string ApiKey = "test-key";
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "eta-tests-" + Guid.NewGuid().ToString("N"));
+        public readonly string DataDir;
+        public readonly ApiServer.Server Server;
+        public Host Host { get; private set; }
+        private readonly List<string> messageBoxes = new List<string>();
+        private readonly Thread uiThread;
+
+        public OutlookFixture()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "local"));
+            Environment.SetEnvironmentVariable("MONO_BROWSER_ENGINE", "webkit");
+            string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
+            DataDir = Path.Combine(Root, "data");
+            Directory.CreateDirectory(DataDir);
+            foreach (string file in Directory.GetFiles(Path.Combine(repo, "stubs", "ApiServer", "sample-data")))
+                File.Copy(file, Path.Combine(DataDir, Path.GetFileName(file)));
+            Server = new ApiServer.Server(DataDir, ApiKey);
+            Server.Start(0);
+            AddInSettings.DorvoVikQueryURL = Server.BaseUrl;
+            AddInSettings.DorvoVikAPIKey = ApiKey;
+
+            var ready = new ManualResetEventSlim();
+            uiThread = new Thread(() =>
+            {
+                Host = Host.Start(typeof(ThisAddIn).Assembly.Location, Path.Combine(repo, "stubs", "OutlookHost", "mailbox"));
+                var closer = new System.Windows.Forms.Timer { Interval = 100 };
+                closer.Tick += (sender, e) => CloseMessageBoxes();
+                closer.Start();
+                ready.Set();
+                Application.Run();
+            });
+            uiThread.SetApartmentState(ApartmentState.STA);
+            uiThread.IsBackground = true;
+            uiThread.Start();
+            ready.Wait();
+            Assert.True(WaitUntil(() => AddIn.AreSettingsLoaded && AddIn.AnalyzerTaskPaneControl != null && AddIn.AnalyzerTaskPaneControl.IsAnalyzerTaskPaneReady
+                && AddIn.SummaryTaskPaneControl.webBrowserDocument != null, 30000), "the add-in did not start");
+        }
+
+        public ThisAddIn AddIn => Globals.ThisAddIn;
+
+        public T Ui<T>(Func<T> function) => (T)Host.Window.Invoke(function);
+
+        public void Ui(Action action) => Host.Window.Invoke(action);
+
+        public bool WaitUntil(Func<bool> condition, int timeoutMs = 20000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < timeoutMs)
+            {
+                if (Ui(condition))
+                    return true;
+                Thread.Sleep(100);
+            }
+            return Ui(condition);
+        }
+
+        /// <summary>
+        /// Takes the texts of the message boxes shown since the last call.
+        /// </summary>
+        public List<string> TakeMessageBoxes()
+        {
+            lock (messageBoxes)
+            {
+                var texts = messageBoxes.ToList();
+                messageBoxes.Clear();
+                return texts;
+            }
+        }
+
+        private void CloseMessageBoxes()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                if (text == null || form.Tag as string == "closing")
+                    continue;
+                form.Tag = "closing";
+                lock (messageBoxes)
+                    messageBoxes.Add((string)text.GetValue(form));
+                form.BeginInvoke(new Action(form.Close));
+            }
+        }
+
+        /// <summary>
+        /// The text of an element of a pane's page.
+        /// </summary>
+        public string Text(HtmlDocument document, string id) => Ui(() => document.GetElementById(id)?.InnerText ?? "");
+
+        public string Attribute(HtmlDocument document, string id, string name) => Ui(() => document.GetElementById(id)?.GetAttribute(name) ?? "");
+
+        public HtmlDocument AnalyzerPage => Ui(() => AddIn.AnalyzerTaskPaneControl.WebBrowserAnalyserTaskPane.Document);
+
+        public HtmlDocument SummaryPage => Ui(() => AddIn.SummaryTaskPaneControl.webBrowserDocument);
+
+        public Outlook.MailItem Mail(string subject) => Ui(() => Host.FindMail(subject));
+
+        /// <summary>
+        /// Selects the mail and waits until the analyzer pane shows its sender count.
+        /// </summary>
+        public void SelectAndWait(string subject)
+        {
+            Outlook.MailItem mail = Mail(subject);
+            Ui(() => Host.Select(mail));
+            Assert.True(WaitUntil(() => AddIn.RecordedEmailEntryId == mail.EntryID && Text(AnalyzerPage, "sender-check").Contains("@")), "no analysis of " + subject);
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Ui(() => { Host.Dispose(); Application.ExitThread(); });
+            }
+            catch (Exception)
+            {
+            }
+            Server.Stop();
+        }
+    }
+
+    [CollectionDefinition("Outlook")]
+    public class OutlookCollection : ICollectionFixture<OutlookFixture>
+    {
+    }
+}
