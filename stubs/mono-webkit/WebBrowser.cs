@@ -1,5 +1,6 @@
 // Stand-in for the browser engine: what Mono's System.Windows.Forms.WebBrowser drives as its "webkit" engine.
 using System;
+using System.Reflection;
 using System.IO;
 using System.Net;
 using System.Windows.Forms;
@@ -98,10 +99,15 @@ namespace Mono.WebKit
         public void Go(int index) => throw NS();
         public void Go(int index, bool relative) => throw NS();
         public void Home() => throw NS();
-        // Mono's control reloads whenever a parent's Enabled changes (a modal dialog opens); the
-        // page is redrawn with its DOM kept, or every message box would wipe the panes.
-        public void Reload() => canvas.Relayout();
-        public void Reload(ReloadOption option) => canvas.Relayout();
+        // Mono's control reloads whenever a parent's Enabled changes (a modal dialog opens), and
+        // forgets that its document is ready first. Internet Explorer keeps the page there, so the
+        // page is only redrawn, with its DOM kept, and the control told that it is still ready.
+        public void Reload() => Reload(ReloadOption.None);
+        public void Reload(ReloadOption option)
+        {
+            typeof(WebBrowserBase).GetField("documentReady", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(host, document != null);
+            canvas.Relayout();
+        }
         public bool CanGoBack => throw NS();
         public bool CanGoForward => throw NS();
         public int HistoryCount => throw NS();

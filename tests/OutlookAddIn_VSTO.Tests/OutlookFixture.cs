@@ -26,13 +26,14 @@ namespace OutlookAddIn_VSTO.Tests
         public readonly ApiServer.Server Server;
         public Host Host { get; private set; }
         private readonly List<string> messageBoxes = new List<string>();
+        private readonly List<string> allMessageBoxes = new List<string>();
         private readonly Thread uiThread;
 
         public OutlookFixture()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "local"));
             Environment.SetEnvironmentVariable("MONO_BROWSER_ENGINE", "webkit");
-            string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
+            string repo = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(OutlookFixture).Assembly.Location), "..", "..", "..", "..", ".."));
             DataDir = Path.Combine(Root, "data");
             Directory.CreateDirectory(DataDir);
             foreach (string file in Directory.GetFiles(Path.Combine(repo, "stubs", "ApiServer", "sample-data")))
@@ -57,7 +58,8 @@ namespace OutlookAddIn_VSTO.Tests
             uiThread.Start();
             ready.Wait();
             Assert.True(WaitUntil(() => AddIn.AreSettingsLoaded && AddIn.AnalyzerTaskPaneControl != null && AddIn.AnalyzerTaskPaneControl.IsAnalyzerTaskPaneReady
-                && AddIn.SummaryTaskPaneControl.webBrowserDocument != null, 30000), "the add-in did not start");
+                && AddIn.SummaryTaskPaneControl.webBrowserDocument != null, 30000), "the add-in did not start: " + Ui(() => AddIn == null ? "not loaded"
+                : $"initialized {AddIn.IsInitializationDone}, panes {AddIn.AreTaskPanesCreated}, settings {AddIn.AreSettingsLoaded}"));
         }
 
         public ThisAddIn AddIn => Globals.ThisAddIn;
@@ -91,6 +93,39 @@ namespace OutlookAddIn_VSTO.Tests
             }
         }
 
+        /// <summary>
+        /// The texts of every message box shown since the start.
+        /// </summary>
+        public List<string> AllMessageBoxes()
+        {
+            lock (messageBoxes)
+                return allMessageBoxes.ToList();
+        }
+
+        /// <summary>
+        /// Clicks the button that the browser engine drew for an element of the page.
+        /// </summary>
+        public void ClickPageButton(Control browser, string label)
+        {
+            Ui(() =>
+            {
+                Button button = Descendants(browser).OfType<Button>().FirstOrDefault(b => b.Text.Trim() == label);
+                Assert.True(button != null, "no drawn button " + label);
+                button.PerformClick();
+            });
+        }
+
+        private static IEnumerable<Control> Descendants(Control control) => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+        /// <summary>
+        /// A JSON array the service stored in its data folder (empty when it has stored nothing).
+        /// </summary>
+        public Newtonsoft.Json.Linq.JArray Stored(string file)
+        {
+            string path = Path.Combine(DataDir, file);
+            return File.Exists(path) ? Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(path)) : new Newtonsoft.Json.Linq.JArray();
+        }
+
         private void CloseMessageBoxes()
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
@@ -100,7 +135,10 @@ namespace OutlookAddIn_VSTO.Tests
                     continue;
                 form.Tag = "closing";
                 lock (messageBoxes)
+                {
                     messageBoxes.Add((string)text.GetValue(form));
+                    allMessageBoxes.Add((string)text.GetValue(form));
+                }
                 form.BeginInvoke(new Action(form.Close));
             }
         }
