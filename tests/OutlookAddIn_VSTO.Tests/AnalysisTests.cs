@@ -83,7 +83,7 @@ namespace OutlookAddIn_VSTO.Tests
             Assert.True(outlook.WaitUntil(() => outlook.AddIn.AnalyzerTaskPane.Visible && !outlook.AddIn.SummaryTaskPane.Visible));
 
             outlook.Ui(() => { outlook.AddIn.AnalyzerTaskPane.Visible = false; outlook.AddIn.SummaryTaskPane.Visible = true; });
-            outlook.ClickPageButton(outlook.AddIn.SummaryTaskPaneControl, Literals.Literals.detailsBtnLabel);
+            outlook.ClickPageButton(outlook.AddIn.SummaryTaskPaneControl, "details-btn-div");
             Assert.True(outlook.WaitUntil(() => outlook.AddIn.AnalyzerTaskPane.Visible && !outlook.AddIn.SummaryTaskPane.Visible));
         }
 

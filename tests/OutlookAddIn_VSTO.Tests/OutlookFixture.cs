@@ -27,6 +27,7 @@ namespace OutlookAddIn_VSTO.Tests
         public Host Host { get; private set; }
         private readonly List<string> messageBoxes = new List<string>();
         private readonly List<string> allMessageBoxes = new List<string>();
+        private readonly HashSet<Form> seenMessageBoxes = new HashSet<Form>();
         private readonly Thread uiThread;
 
         public OutlookFixture()
@@ -103,16 +104,18 @@ namespace OutlookAddIn_VSTO.Tests
         }
 
         /// <summary>
-        /// Clicks the button that the browser engine drew for an element of the page.
+        /// Clicks the button that the browser engine drew for an element of the page, once the
+        /// window takes clicks (a message box disables it), until the element is the page's active one.
         /// </summary>
-        public void ClickPageButton(Control browser, string label)
+        public void ClickPageButton(Control pane, string elementId)
         {
-            Ui(() =>
+            Assert.True(WaitUntil(() =>
             {
-                Button button = Descendants(browser).OfType<Button>().FirstOrDefault(b => b.Text.Trim() == label);
-                Assert.True(button != null, "no drawn button " + label);
-                button.PerformClick();
-            });
+                Button button = Descendants(pane).OfType<Button>().FirstOrDefault(b => b.Name == elementId);
+                if (button != null && button.Enabled && button.Visible)
+                    button.PerformClick();
+                return Descendants(pane).OfType<WebBrowser>().Single().Document?.ActiveElement?.Id == elementId;
+            }), "no click on " + elementId);
         }
 
         private static IEnumerable<Control> Descendants(Control control) => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
@@ -131,15 +134,21 @@ namespace OutlookAddIn_VSTO.Tests
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
                 FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                if (text == null || form.Tag as string == "closing")
+                if (text == null)
                     continue;
-                form.Tag = "closing";
                 lock (messageBoxes)
                 {
-                    messageBoxes.Add((string)text.GetValue(form));
-                    allMessageBoxes.Add((string)text.GetValue(form));
+                    if (seenMessageBoxes.Add(form))
+                    {
+                        messageBoxes.Add((string)text.GetValue(form));
+                        allMessageBoxes.Add((string)text.GetValue(form));
+                    }
                 }
-                form.BeginInvoke(new Action(form.Close));
+                // A message box under another modal one closes once that one has.
+                if (form.InvokeRequired)
+                    form.BeginInvoke(new Action(form.Close));
+                else if (form.Enabled)
+                    form.Close();
             }
         }
 
@@ -163,7 +172,7 @@ namespace OutlookAddIn_VSTO.Tests
         {
             Outlook.MailItem mail = Mail(subject);
             Ui(() => Host.Select(mail));
-            Assert.True(WaitUntil(() => AddIn.RecordedEmailEntryId == mail.EntryID && Text(AnalyzerPage, "sender-check").Contains("@")), "no analysis of " + subject);
+            Assert.True(WaitUntil(() => AddIn.RecordedEmailEntryId == mail.EntryID && Text(AnalyzerPage, "sender-check").Contains(mail.SenderEmailAddress)), "no analysis of " + subject);
         }
 
         public void Dispose()
