@@ -30,10 +30,14 @@ namespace Microsoft.Office
     // How the host calls into the add-in: handlers' exceptions are swallowed (as Outlook does), UI work goes to the UI thread.
     internal static class Safe
     {
-        internal static void Raise(string what, Action raise)
+        // Each handler on its own, as each add-in's sink is on its own in Outlook.
+        internal static void Raise(string what, Delegate handlers, params object[] args)
         {
-            try { raise(); }
-            catch (Exception e) { Console.Error.WriteLine("Outlook: a handler of " + what + " threw: " + e); }
+            foreach (Delegate handler in handlers?.GetInvocationList() ?? new Delegate[0])
+            {
+                try { handler.DynamicInvoke(args); }
+                catch (System.Reflection.TargetInvocationException e) { Console.Error.WriteLine("Outlook: a handler of " + what + " threw: " + e.InnerException); }
+            }
         }
 
         internal static void OnUi(Control ui, Action action)

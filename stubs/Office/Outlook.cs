@@ -54,7 +54,7 @@ namespace Microsoft.Office.Interop.Outlook
             }
             var search = new Search { Scope = Scope, Filter = Filter as string, Tag = Tag as string ?? Convert.ToString(Tag) };
             search.Results.List.AddRange(folders.Distinct().SelectMany(f => f.Items.Snapshot()).Where(match));
-            Safe.Post(UI, () => Safe.Raise("AdvancedSearchComplete", () => AdvancedSearchComplete?.Invoke(search)));
+            Safe.Post(UI, () => Safe.Raise("AdvancedSearchComplete", AdvancedSearchComplete, search));
             return search;
         }
     }
@@ -70,7 +70,7 @@ namespace Microsoft.Office.Interop.Outlook
             var selection = new Selection();
             selection.List.AddRange(mails);
             Selection = selection;
-            Safe.Raise("SelectionChange", () => SelectionChange?.Invoke());
+            Safe.Raise("SelectionChange", SelectionChange);
         }
     }
 
@@ -84,7 +84,7 @@ namespace Microsoft.Office.Interop.Outlook
         internal void Add(Inspector inspector)
         {
             lock (open) open.Add(inspector);
-            Safe.Raise("NewInspector", () => NewInspector?.Invoke(inspector));
+            Safe.Raise("NewInspector", NewInspector, inspector);
         }
 
         internal void Remove(Inspector inspector) { lock (open) open.Remove(inspector); }
@@ -108,7 +108,7 @@ namespace Microsoft.Office.Interop.Outlook
         internal Inspector(object item) { CurrentItem = item; }
         public object CurrentItem { get; }
         event InspectorEvents_10_CloseEventHandler InspectorEvents_10_Event.Close { add { close += value; } remove { close -= value; } }
-        internal void RaiseClose() => Safe.Raise("Inspector.Close", () => close?.Invoke());
+        internal void RaiseClose() => Safe.Raise("Inspector.Close", close);
     }
 
     // Outlook's collections: 1-based indexer, Count, non-generic enumeration (over a copy, as other threads may change them).

@@ -54,7 +54,7 @@ namespace Microsoft.Office.Tools.Ribbon
         public event RibbonUIEventHandler Load;
         public void SuspendLayout() { }
         public void ResumeLayout(bool performLayout) => Factory.OnChanged();
-        internal void RaiseLoad() => Safe.Raise("Ribbon Load", () => Load?.Invoke(this, new RibbonUIEventArgs()));
+        internal void RaiseLoad() => Safe.Raise("Ribbon Load", Load, this, new RibbonUIEventArgs());
 
         protected override void Dispose(bool disposing)
         {
@@ -93,7 +93,7 @@ namespace Microsoft.Office.Tools.Ribbon
         public RibbonDialogLauncher DialogLauncher { get => launcher; set { launcher = value; Owner?.OnChanged(); } }
         public IList<RibbonControl> Items { get; } = new List<RibbonControl>();
         public event RibbonControlEventHandler DialogLauncherClick;
-        internal void ClickDialogLauncher() => Safe.Raise("DialogLauncherClick", () => DialogLauncherClick?.Invoke(this, new RibbonControlEventArgs(this)));
+        internal void ClickDialogLauncher() => Safe.Raise("DialogLauncherClick", DialogLauncherClick, this, new RibbonControlEventArgs(this));
     }
 
     public class RibbonButton : RibbonControl
@@ -104,7 +104,7 @@ namespace Microsoft.Office.Tools.Ribbon
         public string SuperTip { get; set; }
         public bool ShowImage { get; set; }
         public event RibbonControlEventHandler Click;
-        internal void PerformClick() => Safe.Raise("ribbon button Click", () => Click?.Invoke(this, new RibbonControlEventArgs(this)));
+        internal void PerformClick() => Safe.Raise("ribbon button Click", Click, this, new RibbonControlEventArgs(this));
     }
 
     public class RibbonDialogLauncher : RibbonControl { }

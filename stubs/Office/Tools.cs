@@ -121,7 +121,7 @@ namespace Microsoft.Office.Tools
             {
                 if (visible == value) return;
                 visible = value;
-                Safe.OnUi(host, () => { Layout(); Safe.Raise("VisibleChanged", () => VisibleChanged?.Invoke(this, EventArgs.Empty)); });
+                Safe.OnUi(host, () => { Layout(); Safe.Raise("VisibleChanged", VisibleChanged, this, EventArgs.Empty); });
             }
         }
 

@@ -1,0 +1,108 @@
+using OutlookAddIn_VSTO.Helpers;
+using OutlookAddIn_VSTO.Models;
+using OutlookAddIn_VSTO.Ribbons;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Configuration.Install;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Xunit;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace OutlookAddIn_VSTO.Tests
+{
+    /// <summary>
+    /// The settings dialog with detail logging, the installer and the read window.
+    /// </summary>
+    [Collection("Outlook")]
+    public class WindowTests
+    {
+        private readonly OutlookFixture outlook;
+
+        public WindowTests(OutlookFixture outlook)
+        {
+            this.outlook = outlook;
+        }
+
+        [Fact]
+        public void DialogLauncherOpensTheSettingsWhoseDetailLoggingTurnsDetailLogsOn()
+        {
+            string logs = Path.Combine(outlook.AddIn.LocalAppDataSettingsPath, "Logs");
+            string log = Path.Combine(logs, DateTime.Today.ToString("yyyyMMdd") + ".log");
+            string avLog = Path.Combine(logs, "other_models", "other_models_" + DateTime.Now.ToString("dd.MM.yyyy") + ".txt");
+            var settingsFile = new INI.INIFile(Path.Combine(outlook.AddIn.LocalAppDataSettingsPath, "settings.ini"));
+            settingsFile.INIWriteValue("General", "DetailLogging", "False");
+            OutlookHelperFunctions.CreateDetailLogs("detail log while off");
+            AVLog.Log(LogSource.OtherModels, "debug log while off");
+
+            var shownQueryUrl = new List<string>();
+            outlook.Ui(() =>
+            {
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (sender, e) =>
+                {
+                    Form form = Application.OpenForms.OfType<Ribbon_SettingsForm>().FirstOrDefault();
+                    if (form == null)
+                        return;
+                    timer.Stop();
+                    shownQueryUrl.Add(form.Controls.Find("textBoxQueryURL", true).Single().Text);
+                    ((CheckBox)form.Controls.Find("checkBoxDetailLogging", true).Single()).Checked = true;
+                    form.Close();
+                };
+                timer.Start();
+            });
+            outlook.Host.Window.BeginInvoke(new Action(() => outlook.Host.ClickDialogLauncher("groupRibbon")));
+            Assert.True(outlook.WaitUntil(() => shownQueryUrl.Count == 1));
+            Assert.Equal(AddInSettings.DorvoVikQueryURL, shownQueryUrl[0]);
+            Assert.Equal("True", settingsFile.INIReadValue("General", "DetailLogging"));
+
+            OutlookHelperFunctions.CreateDetailLogs("detail log while on");
+            Assert.True(outlook.WaitUntil(() =>
+            {
+                AVLog.Log(LogSource.OtherModels, "debug log while on");
+                return File.Exists(avLog) && File.ReadAllText(avLog).Contains("debug log while on");
+            }));
+            string text = File.ReadAllText(log);
+            Assert.Contains("detail log while on", text);
+            Assert.DoesNotContain("detail log while off", text);
+            Assert.DoesNotContain("debug log while off", File.ReadAllText(avLog));
+            settingsFile.INIWriteValue("General", "DetailLogging", "False");
+        }
+
+        [Fact]
+        public void InstallerWritesBothValuesAndItsCommitWithoutValuesKeepsThem()
+        {
+            string dll = Path.Combine(outlook.Root, "installed", "OutlookAddIn_VSTO.dll");
+            Directory.CreateDirectory(Path.GetDirectoryName(dll));
+            File.Copy(typeof(ThisAddIn).Assembly.Location + ".config", dll + ".config");
+            var installer = new InstallerSetup { Context = new InstallContext() };
+            installer.Context.Parameters["DNSCYTEQUERYURL"] = "http://127.0.0.1:5080/";
+            installer.Context.Parameters["DNSCYTEAPIKEY"] = "installed-key";
+            installer.Context.Parameters["assemblypath"] = dll;
+            var state = new Hashtable();
+            installer.Install(state);
+            installer.Commit(state);
+
+            var values = XDocument.Load(dll + ".config").Descendants("setting").ToDictionary(s => (string)s.Attribute("name"), s => (string)s.Element("value"));
+            Assert.Equal("http://127.0.0.1:5080/", values["DNSCyteQueryURL"]);
+            Assert.Equal("installed-key", values["DNSCyteAPIKey"]);
+        }
+
+        [Fact]
+        public void ReadWindowGetsAnAnalyzerPaneShownWithTheSenderCountAndDroppedOnClose()
+        {
+            outlook.SelectAndWait("Your parcel is waiting");
+            Outlook.MailItem mail = outlook.Mail("Your parcel is waiting");
+            Outlook.Inspector inspector = outlook.Ui(() => outlook.Host.Open(mail));
+            Assert.True(outlook.WaitUntil(() => outlook.AddIn.InspectorWrappers.TryGetValue(inspector, out InspectorWrapper wrapper) && wrapper.InspectorAnalyserTaskPane.Visible));
+            var pane = (AnalyzerTaskPane)outlook.Ui(() => outlook.AddIn.InspectorWrappers[inspector].InspectorAnalyserTaskPane.Control);
+            Assert.Contains("notify@parcel-delivery.example", outlook.Text(outlook.Ui(() => pane.WebBrowserAnalyserTaskPane.Document), "sender-check"));
+
+            outlook.Ui(() => outlook.Host.Close(inspector));
+            Assert.True(outlook.WaitUntil(() => !outlook.AddIn.InspectorWrappers.ContainsKey(inspector)));
+        }
+    }
+}
