@@ -1,4 +1,5 @@
 using OutlookAddIn_VSTO.Models;
+using Settings = OutlookAddIn_VSTO.Models.AddInSettingsProperties;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -43,6 +44,26 @@ namespace OutlookAddIn_VSTO.Tests
             Assert.True(outlook.WaitUntil(() => SummaryClass.Contains("cc-bg-success")));
             Assert.Equal(AddInSettings.Settings.summaryKnownSender, outlook.Text(outlook.SummaryPage, "add-in-summary-result-div"));
             Assert.Contains("3 e-mails were received from colleague@contoso.example", outlook.Text(outlook.AnalyzerPage, "sender-check"));
+        }
+
+        [Fact]
+        public void SummaryVerdictTakesTheFirstMatchingBranch()
+        {
+            Settings settings = AddInSettings.Settings;
+            (string text, string colour) Verdict(SummaryProperties summary)
+            {
+                outlook.Ui(() => outlook.AddIn.SummaryTaskPaneControl.UpdateSummaryForSelectedMessage(summary));
+                return (outlook.Text(outlook.SummaryPage, "add-in-summary-result-div"), SummaryClass.Replace("cc-result-section-summary-summary cc-bg-", ""));
+            }
+
+            Assert.Equal((settings.summarySuspiciousAttachments, "danger"), Verdict(new SummaryProperties { IsSuspiciousAttachmentExisted = true, IsAnyDomainInHarmfulCategory = true }));
+            Assert.Equal((settings.summarySuspiciousLinks, "danger"), Verdict(new SummaryProperties { IsAnyDomainInHarmfulCategory = true, IsSenderInExceptionList = true }));
+            Assert.Equal((settings.summaryKnownSender, "success"), Verdict(new SummaryProperties { IsSenderInExceptionList = true, IsAnyDomainInNotificationCategory = true }));
+            Assert.Equal((settings.summarySuspiciousLinks, "warning"), Verdict(new SummaryProperties { IsAnyDomainInNotificationCategory = true, AreAttachmentAndLinkNotExist = true }));
+            Assert.Equal((settings.summaryFirstSeenWithLinkOrAttachment, "warning"), Verdict(new SummaryProperties { IsThereAnyLink = true }));
+            Assert.Equal((settings.summaryFirstSeenNoLinkOrAttachment, "success"), Verdict(new SummaryProperties { AreAttachmentAndLinkNotExist = true }));
+            Assert.Equal((settings.summaryEmailWithURL, "warning"), Verdict(new SummaryProperties { IsAnyEmailReceivedFromThisSenderBefore = true, IsThereAnyLink = true }));
+            Assert.Equal((settings.summaryLastMessage, "success"), Verdict(new SummaryProperties { IsAnyEmailReceivedFromThisSenderBefore = true }));
         }
 
         [Fact]
