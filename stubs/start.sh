@@ -16,6 +16,8 @@ trap 'kill $server 2>/dev/null' EXIT
 until grep -q '^listening on ' "$data/server.out"; do sleep 0.2; done
 url=$(sed -n 's/^listening on //p' "$data/server.out")
 echo "web service: $url (data in $data)"
+# The installer's values are the ones to use: drop what an earlier run's settings dialog saved.
+rm -rf "${XDG_DATA_HOME:-$HOME/.local/share}/OutlookHost"
 addin=$PWD/src/bin/Debug/net48/OutlookAddIn_VSTO.dll
 mono stubs/InstallUtil/bin/Debug/net48/InstallUtil.exe /DNSCYTEQUERYURL="$url" /DNSCYTEAPIKEY="$key" "$addin"
 export MONO_BROWSER_ENGINE=webkit

@@ -22,8 +22,7 @@ namespace OutlookAddIn_VSTO.Ribbons
         public Ribbon_SettingsForm()
         {
             Text = Literals.Literals.settingsFormHeader;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            ClientSize = new System.Drawing.Size(360, 300);
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
 
@@ -41,18 +40,20 @@ namespace OutlookAddIn_VSTO.Ribbons
             Button buttonOK = new Button { Name = "buttonOK", Text = "OK", DialogResult = DialogResult.OK };
             buttonOK.Click += (sender, e) => SaveServiceSettings();
 
-            FlowLayoutPanel general = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Dock = DockStyle.Fill };
-            general.Controls.AddRange(new Control[] { checkBoxDetailLogging, checkBoxShowAnalyzerTaskPane, buttonDeleteForCurrent, buttonDeleteForAll });
-            FlowLayoutPanel service = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Dock = DockStyle.Fill };
-            service.Controls.AddRange(new Control[] { new Label { Text = Literals.Literals.settingsFormDNSCyteQueryURL, AutoSize = true }, textBoxQueryURL, new Label { Text = Literals.Literals.settingsFormDNSCyteAPIKey, AutoSize = true }, textBoxAPIKey });
-            GroupBox groupGeneral = new GroupBox { Text = Literals.Literals.settingsFormGeneral, AutoSize = true };
-            groupGeneral.Controls.Add(general);
-            GroupBox groupService = new GroupBox { Text = Literals.Literals.settingsFormDNSCyteParams, AutoSize = true };
-            groupService.Controls.Add(service);
-            FlowLayoutPanel layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(8) };
-            layout.Controls.AddRange(new Control[] { groupGeneral, groupService, buttonOK });
+            FlowLayoutPanel layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, Dock = DockStyle.Fill, Padding = new Padding(10) };
+            layout.Controls.AddRange(new Control[]
+            {
+                Header(Literals.Literals.settingsFormGeneral), checkBoxDetailLogging, checkBoxShowAnalyzerTaskPane, buttonDeleteForCurrent, buttonDeleteForAll,
+                Header(Literals.Literals.settingsFormDNSCyteParams), new Label { Text = Literals.Literals.settingsFormDNSCyteQueryURL, AutoSize = true }, textBoxQueryURL,
+                new Label { Text = Literals.Literals.settingsFormDNSCyteAPIKey, AutoSize = true }, textBoxAPIKey, buttonOK
+            });
             Controls.Add(layout);
             AcceptButton = buttonOK;
+        }
+
+        private Label Header(string text)
+        {
+            return new Label { Text = text, AutoSize = true, Font = new System.Drawing.Font(Font, System.Drawing.FontStyle.Bold), Margin = new Padding(0, 8, 0, 4) };
         }
 
         private void SaveServiceSettings()

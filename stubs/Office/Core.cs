@@ -36,7 +36,7 @@ namespace Microsoft.Office
             foreach (Delegate handler in handlers?.GetInvocationList() ?? new Delegate[0])
             {
                 try { handler.DynamicInvoke(args); }
-                catch (System.Reflection.TargetInvocationException e) { Console.Error.WriteLine("Outlook: a handler of " + what + " threw: " + e.InnerException); }
+                catch (System.Reflection.TargetInvocationException e) { Console.Error.WriteLine("Outlook: a handler of " + what + " threw " + e.InnerException.GetType().Name + ": " + e.InnerException.Message); }
             }
         }
 

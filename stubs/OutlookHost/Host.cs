@@ -90,7 +90,7 @@ namespace OutlookHost
         public Inspector Open(MailItem mail)
         {
             var inspector = new Inspector(mail);
-            var read = new ReadWindow(this, inspector, factory.RibbonFactory);
+            var read = new ReadWindow(this, inspector);
             reads[inspector] = read;
             read.Show();
             Application.Inspectors.Add(inspector);

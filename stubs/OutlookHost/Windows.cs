@@ -86,20 +86,18 @@ namespace OutlookHost
 
     class ReadWindow : Form
     {
-        internal ReadWindow(Host host, Inspector inspector, RibbonFactory ribbons)
+        internal ReadWindow(Host host, Inspector inspector)
         {
             var mail = (MailItem)inspector.CurrentItem;
             Text = mail.Subject + " - Message";
             Size = new Size(1000, 640);
-            var text = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
+            var text = new Label { Dock = DockStyle.Fill, BackColor = Color.White, Padding = new Padding(8) };
             text.Text = ("From: " + mail.SenderName + " <" + mail.SenderEmailAddress + ">\nTo: " + mail.To + "\nSubject: " + mail.Subject +
                 "\nReceived: " + mail.ReceivedTime.ToString("yyyy-MM-dd HH:mm") + "\n\n" + mail.Body).Replace("\r\n", "\n").Replace("\n", "\r\n");
             var content = new Panel { Dock = DockStyle.Fill };
             content.Controls.Add(text);
             Controls.Add(content);
-            Controls.Add(new RibbonStrip(host, ribbons, r => r.RibbonType != null && r.RibbonType.Contains("Read")));
             inspector.Window = content;
-            Shown += (s, e) => text.Select(0, 0);
             Activated += (s, e) => host.Application.Inspectors.Activate(inspector);
             FormClosed += (s, e) => host.Close(inspector);
         }
