@@ -44,6 +44,12 @@ namespace Mono.WebKit
 
         internal void Relayout()
         {
+            lock (Document.Sync)
+                LayOutPage();
+        }
+
+        void LayOutPage()
+        {
             document = browser.CurrentDocument;
             laidOutWidth = ClientSize.Width;
             SuspendLayout();

@@ -60,6 +60,10 @@ namespace Mono.WebKit
             Html.LoadHtml(html);
         }
 
+        // Internet Explorer serialises every call into its page on the UI thread; this lock does the
+        // same for the panes, which change the page from background threads.
+        internal static readonly object Sync = new object();
+
         internal Element Wrap(HtmlNode n) =>
             n == null || n.NodeType != HtmlNodeType.Element ? null : wrappers.TryGetValue(n, out var e) ? e : wrappers[n] = new Element(this, n);
         internal IEnumerable<HtmlNode> AllNodes => Html.DocumentNode.Descendants().Where(n => n.NodeType == HtmlNodeType.Element);
@@ -74,13 +78,12 @@ namespace Mono.WebKit
 
         public string Url { get; }
         public IElement Active => active ?? Body;
-        public IElement Body => Wrap(AllNodes.FirstOrDefault(n => n.Name == "body"));
-        public IElement DocumentElement => Wrap(AllNodes.FirstOrDefault(n => n.Name == "html"));
-        public string Title { get => WebUtility.HtmlDecode(AllNodes.FirstOrDefault(n => n.Name == "title")?.InnerText ?? ""); set => throw NS(); }
-        public IElement GetElementById(string id) => Wrap(AllNodes.FirstOrDefault(n => n.GetAttributeValue("id", null) == id));
-        public IElement CreateElement(string tagName) => Wrap(Html.CreateElement(tagName.ToLowerInvariant()));
-        public IElementCollection GetElementsByTagName(string id) =>
-            new Elements(AllNodes.Where(n => n.Name == id.ToLowerInvariant()).Select(Wrap));
+        public IElement Body { get { lock (Sync) return Wrap(AllNodes.FirstOrDefault(n => n.Name == "body")); } }
+        public IElement DocumentElement { get { lock (Sync) return Wrap(AllNodes.FirstOrDefault(n => n.Name == "html")); } }
+        public string Title { get { lock (Sync) return WebUtility.HtmlDecode(AllNodes.FirstOrDefault(n => n.Name == "title")?.InnerText ?? ""); } set => throw NS(); }
+        public IElement GetElementById(string id) { lock (Sync) return Wrap(AllNodes.FirstOrDefault(n => n.GetAttributeValue("id", null) == id)); }
+        public IElement CreateElement(string tagName) { lock (Sync) return Wrap(Html.CreateElement(tagName.ToLowerInvariant())); }
+        public IElementCollection GetElementsByTagName(string id) { lock (Sync) return new Elements(AllNodes.Where(n => n.Name == id.ToLowerInvariant()).Select(Wrap)); }
 
         public IAttribute CreateAttribute(string name) => throw NS();
         public IElement GetElement(int x, int y) => throw NS();
@@ -121,11 +124,12 @@ namespace Mono.WebKit
         // Internet Explorer's SetAttribute takes the property name "className" for the class attribute.
         static string AttributeName(string name) => name == "ClassName" || name == "className" ? "class" : name.ToLowerInvariant();
 
-        public string GetAttribute(string name) => WebUtility.HtmlDecode(N.GetAttributeValue(AttributeName(name), ""));
-        public bool HasAttribute(string name) => N.Attributes[AttributeName(name)] != null;
+        public string GetAttribute(string name) { lock (Document.Sync) return WebUtility.HtmlDecode(N.GetAttributeValue(AttributeName(name), "")); }
+        public bool HasAttribute(string name) { lock (Document.Sync) return N.Attributes[AttributeName(name)] != null; }
         public void SetAttribute(string name, string value)
         {
-            N.SetAttributeValue(AttributeName(name), value ?? "");
+            lock (Document.Sync)
+                N.SetAttributeValue(AttributeName(name), value ?? "");
             document.Changed();
         }
         public string Style { get => GetAttribute("style"); set => SetAttribute("style", value); }
@@ -133,38 +137,45 @@ namespace Mono.WebKit
 
         public string InnerText
         {
-            get => WebUtility.HtmlDecode(N.InnerText);
+            get { lock (Document.Sync) return WebUtility.HtmlDecode(N.InnerText); }
             set
             {
-                N.RemoveAllChildren();
-                N.AppendChild(document.Html.CreateTextNode(WebUtility.HtmlEncode(value ?? "")));
+                lock (Document.Sync)
+                {
+                    N.RemoveAllChildren();
+                    N.AppendChild(document.Html.CreateTextNode(WebUtility.HtmlEncode(value ?? "")));
+                }
                 document.Changed();
             }
         }
 
         public string InnerHTML
         {
-            get => N.InnerHtml;
+            get { lock (Document.Sync) return N.InnerHtml; }
             set
             {
-                N.InnerHtml = value ?? "";
+                lock (Document.Sync)
+                    N.InnerHtml = value ?? "";
                 document.Changed();
             }
         }
 
         public IElement AppendChild(IElement child)
         {
-            var node = ((Element)child).N;
-            node.Remove();
-            N.AppendChild(node);
+            lock (Document.Sync)
+            {
+                var node = ((Element)child).N;
+                node.Remove();
+                N.AppendChild(node);
+            }
             document.Changed();
             return child;
         }
         public override INode AppendChild(INode child) => AppendChild((IElement)child);
-        public override INode Parent => document.Wrap(N.ParentNode);
-        public IElementCollection Children => new Elements(N.ChildNodes.Select(document.Wrap).Where(e => e != null));
-        public IElementCollection All => new Elements(N.Descendants().Select(document.Wrap).Where(e => e != null));
-        public IElementCollection GetElementsByTagName(string id) => new Elements(N.Descendants(id.ToLowerInvariant()).Select(document.Wrap));
+        public override INode Parent { get { lock (Document.Sync) return document.Wrap(N.ParentNode); } }
+        public IElementCollection Children { get { lock (Document.Sync) return new Elements(N.ChildNodes.Select(document.Wrap).Where(e => e != null)); } }
+        public IElementCollection All { get { lock (Document.Sync) return new Elements(N.Descendants().Select(document.Wrap).Where(e => e != null)); } }
+        public IElementCollection GetElementsByTagName(string id) { lock (Document.Sync) return new Elements(N.Descendants(id.ToLowerInvariant()).Select(document.Wrap)); }
 
         public void Blur() => throw NS();
         public void Focus() => throw NS();

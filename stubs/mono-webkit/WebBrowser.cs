@@ -106,7 +106,8 @@ namespace Mono.WebKit
         public void Reload(ReloadOption option)
         {
             typeof(WebBrowserBase).GetField("documentReady", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(host, document != null);
-            canvas.Relayout();
+            // A message box shown from another thread changes Enabled there: redraw on the UI thread.
+            Changed(document);
         }
         public bool CanGoBack => throw NS();
         public bool CanGoForward => throw NS();

@@ -47,6 +47,7 @@ namespace OutlookAddIn_VSTO.Tests
             var ready = new ManualResetEventSlim();
             uiThread = new Thread(() =>
             {
+                Application.ThreadException += (sender, e) => Console.Error.WriteLine("UI thread exception: " + e.Exception);
                 Host = Host.Start(typeof(ThisAddIn).Assembly.Location, Path.Combine(repo, "stubs", "OutlookHost", "mailbox"));
                 var closer = new System.Windows.Forms.Timer { Interval = 100 };
                 closer.Tick += (sender, e) => CloseMessageBoxes();

@@ -95,7 +95,7 @@ namespace OutlookAddIn_VSTO.Tests
                 Assert.True(outlook.WaitUntil(() => outlook.Stored("search-results.json").Any(d => (string)d["subject"] == "Updated payment details" && (string)d["sender"] == "supplier@shop.example")), "search results");
                 Assert.True(outlook.WaitUntil(() => outlook.AllMessageBoxes().Contains("Never send your password by e-mail. The IT team will never ask for it.")), string.Join("|", outlook.AllMessageBoxes()));
                 Assert.Contains(outlook.AllMessageBoxes(), m => m.StartsWith(Literals.Literals.automaticDeletionMessage) && m.Contains("Weekly digest"));
-                Assert.True(File.GetLastWriteTime(settingsFile) >= start, "settings.json not saved");
+                Assert.True(outlook.WaitUntil(() => File.GetLastWriteTime(settingsFile) >= start), "settings.json not saved");
                 Assert.False(outlook.AddIn.IsAddinDisabled);
             }
             finally
