@@ -151,7 +151,7 @@ namespace OutlookAddIn_VSTO
                     OutlookHelperFunctions.CreateDetailLogs("ThisAddIn.ActiveExplorer_SelectionChange -> Task status 1 => " + taskStatus);
                     OutlookHelperFunctions.CreateDetailLogs("ThisAddIn.ActiveExplorer_SelectionChange -> ----------------------------");
 
-                    if (RecordedEmailEntryId != CurrentEmailEntryId)
+                    if (RecordedEmailEntryId != CurrentEmailEntryId && CurrentEmailEntryId != "")
                     {
                         isNewEmailReadyToAnalyze = true;
                         RecordedEmailEntryId = CurrentEmailEntryId;
@@ -165,7 +165,7 @@ namespace OutlookAddIn_VSTO
                     {
                         OutlookHelperFunctions.CreateDetailLogs("ThisAddIn.ActiveExplorer_SelectionChange -> Selected item is null or not selected any item. So AnalyzerTaskPane will be cleared and SummaryTaskPane message will be updated.");
 
-                        CurrentEmailEntryId = ""; // Reset the value for single item select otherwise infinite recursive call.
+                        RecordedEmailEntryId = ""; // Forget the last analysed item, so that selecting it again analyses it.
                         // Empty the AnalyzerTaskPane and show information for user.
                         if (AnalyzerTaskPane != null && AnalyzerTaskPaneControl != null && AnalyzerTaskPaneControl.IsAnalyzerTaskPaneReady)
                         {

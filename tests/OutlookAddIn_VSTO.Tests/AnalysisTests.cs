@@ -70,13 +70,12 @@ namespace OutlookAddIn_VSTO.Tests
         public void NothingSelectedMailOfNoAccountAndDisabledAddIn()
         {
             outlook.SelectAndWait("Updated payment details");
-            // The first empty selection ends the last analysis; the next one shows the prompt.
-            Assert.True(outlook.WaitUntil(() =>
-            {
-                outlook.Host.Select();
-                return outlook.Text(outlook.SummaryPage, "add-in-summary-result-div") == Literals.Literals.chooseMailItemToAnalyze;
-            }));
+            outlook.Ui(() => outlook.Host.Select());
+            Assert.True(outlook.WaitUntil(() => outlook.Text(outlook.SummaryPage, "add-in-summary-result-div") == Literals.Literals.chooseMailItemToAnalyze));
             Assert.Equal(Literals.Literals.chooseMailItemToAnalyze, outlook.Text(outlook.AnalyzerPage, "add-in-info-result-div"));
+            // The same mail selected again is analysed again.
+            outlook.SelectAndWait("Updated payment details");
+            Assert.True(outlook.WaitUntil(() => outlook.Attribute(outlook.AnalyzerPage, "add-in-info-div", "style").Contains("none")));
 
             var archived = outlook.Mail("Old newsletter");
             outlook.Ui(() => outlook.Host.Select(archived));
