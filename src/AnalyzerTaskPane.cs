@@ -177,10 +177,10 @@ namespace OutlookAddIn_VSTO
             finally
             {
                 // The else binds to the inner if. The pane is hidden only when it exists and
-                // the sender address is null. This block also runs after the early return for
-                // unloaded settings.
+                // there is no sender address, as after the early return for unloaded settings,
+                // which leaves no properties.
                 if (Globals.ThisAddIn.SummaryTaskPane != null)
-                    if (_emailProperties.sender.email != null)
+                    if (_emailProperties?.sender.email != null)
                     {
                         UpdateHtmlTexts();
                         Globals.ThisAddIn.SummaryTaskPane.Visible = true;
@@ -537,7 +537,7 @@ namespace OutlookAddIn_VSTO
                 string _filterForSearch = CreateFilterStringForSearch(searchMode, evaluationString, daysNumberToSearch);
 
                 if (_filterForSearch != "")
-                    RunAdvancedSearch(_emailProperties._user, _filterForSearch, searchMode);
+                    RunAdvancedSearch(_emailProperties._user, _filterForSearch, searchMode, searchTagPrefix);
             }
             catch (Exception ee)
             {
@@ -694,13 +694,15 @@ namespace OutlookAddIn_VSTO
         #region Event Handlers
         bool isSenderSearchCompleted = false;
         bool isItemSearchCompleted = false;
+        readonly string searchTagPrefix = Guid.NewGuid().ToString("N");
 
 
         /// <summary>
         /// Handles every finished search, but acts only on this pane's two searches and only in
         /// order. The sender search must finish first and then starts the item search. Both flags
         /// are set here and reset only by ClearAnalyzerTaskPane, so each stage runs at most once per
-        /// mail. A search counts as one of these only when its Tag equals the SearchMode name.
+        /// mail. A search counts as one of these only when its Tag is this pane's prefix and the
+        /// SearchMode name, as every pane and the tracking timer get every finished search.
         /// </summary>
         private void Application_AdvancedSearchComplete(Search SearchObject)
         {
@@ -713,7 +715,7 @@ namespace OutlookAddIn_VSTO
                 {
                     
                     // The item search starts only after the sender count has been processed.
-                    if (SearchObject.Tag == SearchMode.SearchBySender.ToString())
+                    if (SearchObject.Tag == searchTagPrefix + SearchMode.SearchBySender)
                     {
                         isSenderSearchCompleted = true;
                         GetMailCountFromSearchResultAndShowOnTaskPane(items.Count);
@@ -722,7 +724,7 @@ namespace OutlookAddIn_VSTO
                 }
                 else if (isSenderSearchCompleted == true && isItemSearchCompleted == false)
                 {
-                    if (SearchObject.Tag == SearchMode.SearchByItem.ToString())
+                    if (SearchObject.Tag == searchTagPrefix + SearchMode.SearchByItem)
                     {
                         isItemSearchCompleted = true;
 
@@ -743,7 +745,7 @@ namespace OutlookAddIn_VSTO
             catch (Exception e)
             {
                 Globals.ThisAddIn.Logger.Error("AnalyserTaskPane.Application_AdvancedSearchComplete Function - Exception: " + e.Message + (e.InnerException != null ? " - Inner Exception: " + e.InnerException.Message : ""));
-                if (SearchObject.Tag == SearchMode.SearchBySender.ToString())
+                if (SearchObject.Tag == searchTagPrefix + SearchMode.SearchBySender)
                     ShowErrorOnTaskPane("Application_AdvancedSearchComplete Function - Exception: " + e.Message + (e.InnerException != null ? " - Inner Exception: " + e.InnerException.Message : ""), false);
                 }
             finally

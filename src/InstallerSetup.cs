@@ -41,8 +41,9 @@ namespace OutlookAddIn_VSTO
             {
                 MessageBox.Show("Failed to update the application configuration file: " + ex.Message);
                 // The error is shown first, and Rollback is then called directly on the base
-                // class; the exception is not rethrown.
+                // class; the exception is rethrown so that the installation fails.
                 base.Rollback(stateSaver);
+                throw;
             }
         }
 
@@ -65,6 +66,7 @@ namespace OutlookAddIn_VSTO
             {
                 MessageBox.Show("Failed to update the application configuration file: " + ex.Message);
                 base.Rollback(savedState);
+                throw;
             }
         }
 
@@ -143,13 +145,13 @@ namespace OutlookAddIn_VSTO
                                     switch (att.Value)
                                     {
                                         case "DNSCyteQueryURL":
-                                            // Assumes each setting element's first child is a
-                                            // value element holding a text node; an empty value
-                                            // element has no text node and indexing it throws.
-                                            node4.ChildNodes[0].ChildNodes[0].Value = DNSCYTEQUERYURL;
+                                            // Assumes each setting element's first child is its
+                                            // value element; its text replaces what it holds, so
+                                            // an empty value element is filled too.
+                                            node4.ChildNodes[0].InnerText = DNSCYTEQUERYURL;
                                             break;
                                         case "DNSCyteAPIKey":
-                                            node4.ChildNodes[0].ChildNodes[0].Value = DNSCYTEAPIKEY;
+                                            node4.ChildNodes[0].InnerText = DNSCYTEAPIKEY;
                                             break;
                                     }
 

@@ -34,9 +34,10 @@ namespace OutlookAddIn_VSTO
                     Logger.Info("Add-in settings loaded successfully");
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
                 SettingsLoaded = false;
+                Logger.Error("ThisAddIn.ActiveExplorer_SelectionChange Function - Exception: " + ex.Message + (ex.InnerException != null ? " - Inner Exception: " + ex.InnerException.Message : ""));
             }
             finally
             {
@@ -81,12 +82,13 @@ namespace OutlookAddIn_VSTO
                     else if (selectedItem == null)
                     {
                         // With nothing selected, the analyser pane goes away and the summary shows
-                        // a prompt instead. The stored entry id stays, so reselecting the same
-                        // message does not rebuild the analyser pane.
+                        // a prompt instead. The stored entry id is dropped with it, so reselecting
+                        // the same message builds the analyser pane again.
                         if (AnalyserTaskPane != null)
                         {
                             CustomTaskPanes.Remove(AnalyserTaskPane);
                         }
+                        selectedItemEntryId = null;
                         if (SummaryTaskPane != null && SummaryTaskPaneControl != null)
                         {
                             SummaryTaskPaneControl.UpdateSummaryForSelectedMessage(Literals.Literals.chooseMailItemToAnalyse);

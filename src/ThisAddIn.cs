@@ -203,7 +203,9 @@ namespace OutlookAddIn_VSTO
                 SummaryTaskPane = this.CustomTaskPanes.Add(SummaryTaskPaneControl, TaskPanesDisplayName);
                 SummaryTaskPane.DockPosition = Office.MsoCTPDockPosition.msoCTPDockPositionTop;
 
-                var DPI = SummaryTaskPaneControl.CreateGraphics().DpiX;
+                var graphics = SummaryTaskPaneControl.CreateGraphics();
+                var DPI = graphics.DpiX;
+                graphics.Dispose();
                 switch (DPI)
                 {
                     case 120f:
@@ -252,8 +254,12 @@ namespace OutlookAddIn_VSTO
                 {
                     isNewEmailReadyToAnalyze = false;
 
-                    analysisProcessTask = Task.Factory.StartNew(() => 
+                    // The analysis runs on the UI thread, which owns the panes and the Outlook
+                    // objects; the task keeps one analysis at a time. It takes the mail selected
+                    // when it begins, so a selection made while it waited to begin is done with.
+                    analysisProcessTask = Task.Factory.StartNew(() => SummaryTaskPaneControl.Invoke(new Action(() =>
                     {
+                        isNewEmailReadyToAnalyze = false;
                         if (CurrentEmailAccount != "")
                         {
                             OutlookHelperFunctions.GetCurrentItemAsRDO();
@@ -336,7 +342,12 @@ namespace OutlookAddIn_VSTO
 
                             OutlookHelperFunctions.CreateDetailLogs("ThisAddIn.ActiveExplorer_SelectionChange -> E-mail is not analyzed because selected item's account could not be retreived.");
                         }
-                    });
+                    })));
+                    analysisProcessTask.ContinueWith(task =>
+                    {
+                        Exception ex = task.Exception.InnerException;
+                        Logger.Error("ThisAddIn.AnalysisProcess Function - Exception: " + ex.Message + (ex.InnerException != null ? " - Inner Exception: " + ex.InnerException.Message : ""));
+                    }, TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
         }

@@ -113,6 +113,7 @@ namespace OutlookAddIn_VSTO.Helpers
             catch (Exception ex)
             {
                 Globals.ThisAddIn.Logger.Error("OutlookHelperFunctions.CreateFilterStringForSearch Function - Exception: " + ex.Message + (ex.InnerException != null ? " - Inner Exception: " + ex.InnerException.Message : ""));
+                filterString = "";
             }
 
             // Logs the result even after a failure, so the log shows exactly what the caller

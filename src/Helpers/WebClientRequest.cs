@@ -43,12 +43,12 @@ namespace OutlookAddIn_VSTO.Helpers
 
             IsSecurityProtocolSet = false;
 
-            #region SecurityProtocolType -> Tls13 | Tls12 | Tls11 | Tls | Ssl3
+            #region SecurityProtocolType -> Tls13 | Tls12
 
             ///** Future Proof :) */
             try
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls | SecurityProtocolType.Ssl3;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12;
                 IsSecurityProtocolSet = true;
             }
             catch
@@ -57,12 +57,12 @@ namespace OutlookAddIn_VSTO.Helpers
             }
             #endregion
 
-            #region SecurityProtocolType -> Tls12 | Tls11 | Tls | Ssl3
+            #region SecurityProtocolType -> Tls12
             if (!IsSecurityProtocolSet)
             {
                 try
                 {
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls | SecurityProtocolType.Ssl3;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     IsSecurityProtocolSet = true;
                 }
                 catch

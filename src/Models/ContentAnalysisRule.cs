@@ -147,8 +147,8 @@ namespace OutlookAddIn_VSTO.Models
 
                 if (bNot)
                 {
-                    // The opening "(NOT" here and the ")" appended at the end must stay paired; an
-                    // unknown property name yields just "(NOT)".
+                    // The opening "(NOT" here and the ")" appended at the end must stay paired; a
+                    // leaf that adds no clause yields "" rather than "(NOT)".
                     filterQueryPart = filterQueryPart + "(NOT";
                 }
 
@@ -169,8 +169,7 @@ namespace OutlookAddIn_VSTO.Models
                         filterQueryPart = filterQueryPart + "(\"http://schemas.microsoft.com/mapi/proptag/0x3704001F\" ci_phrasematch '" + filterValue + "')";
                         break;
                     case "content":
-                        // Both flags false adds no clause, so the leaf contributes nothing except
-                        // the NOT wrapper when bNot is set.
+                        // Both flags false adds no clause, so the leaf contributes nothing.
                         if ((content_search_in_body == true) && (content_search_in_attachment == true))
                         {
                             filterQueryPart = filterQueryPart + "(urn:schemas:httpmail:textdescription = '" + filterValue + "' OR \"http://schemas.microsoft.com/mapi/proptag/0x0EA5001E\" ci_phrasematch '" + filterValue + "')";
@@ -190,7 +189,7 @@ namespace OutlookAddIn_VSTO.Models
 
                 if (bNot)
                 {
-                    filterQueryPart = filterQueryPart + ")";
+                    filterQueryPart = filterQueryPart == "(NOT" ? "" : filterQueryPart + ")";
                 }
             }
             catch (Exception ex)
@@ -224,9 +223,7 @@ namespace OutlookAddIn_VSTO.Models
                         filterQueryPart = filterQueryPart + "(urn:schemas:httpmail:to like '%" + filterValue + "%' OR \"http://schemas.microsoft.com/mapi/proptag/0x0EA6001F\" like '%" + filterValue + "%')";
                         break;
                     case "subject":
-                        // Unlike the other properties, subject is given no % wildcards here, so
-                        // this acts as a whole-value match.
-                        filterQueryPart = filterQueryPart + "(urn:schemas:httpmail:subject like '" + filterValue + "')";
+                        filterQueryPart = filterQueryPart + "(urn:schemas:httpmail:subject like '%" + filterValue + "%')";
                         break;
                     case "fileName":
                         filterQueryPart = filterQueryPart + "(\"http://schemas.microsoft.com/mapi/proptag/0x3704001F\" ci_phrasematch '" + filterValue + "')";
@@ -249,7 +246,7 @@ namespace OutlookAddIn_VSTO.Models
 
                 if (bNot)
                 {
-                    filterQueryPart = filterQueryPart + ")";
+                    filterQueryPart = filterQueryPart == "(NOT" ? "" : filterQueryPart + ")";
                 }
             }
             catch (Exception ex)

@@ -132,8 +132,12 @@ namespace OutlookAddIn_VSTO.Models
           // The flag is reset before the task starts, so a second call cannot start a second task
           // for the same request.
           isNewEmailReadyToAnalyze = false;
-          analysisProcessTask = Task.Factory.StartNew(() =>
+          // The analysis runs on the UI thread, which owns the panes, the Outlook objects and the
+          // current account; the task keeps one analysis at a time. It takes the mail selected
+          // when it begins, so a selection made while it waited to begin is done with.
+          analysisProcessTask = Task.Factory.StartNew(() => SummaryTaskPaneControl.Invoke(new Action(() =>
           {
+            isNewEmailReadyToAnalyze = false;
             // An empty account means the item is loaded through the Outlook object model rather
             // than through Redemption.
             if (CurrentEmailAccount != "")
@@ -147,8 +151,7 @@ namespace OutlookAddIn_VSTO.Models
               Globals.ThisAddIn.Logger.Info("ThisAddIn.ActiveExplorer_SelectionChange -> Selected item => " + CurrentItemAsLegacy.Subject + ".");
             }
 
-            // The new task thread does not inherit the add-in language, so the UI culture is set
-            // here before any pane text is produced.
+            // The UI culture is set to the add-in language before any pane text is produced.
             System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo(Globals.ThisAddIn.CurrentLanguageID);
             OutlookHelperFunctions.CreateDetailLogs("ThisAddIn.ActiveExplorer_SelectionChange -> UI culture is changed.");
 
@@ -239,7 +242,7 @@ namespace OutlookAddIn_VSTO.Models
               OutlookHelperFunctions.CreateDetailLogs("ThisAddIn.ActiveExplorer_SelectionChange -> E-mail is not analyzed because selected item's account could not be retreived.");
             }
              
-          });
+          })));
          }
       } 
     }

@@ -36,10 +36,9 @@ namespace OutlookAddIn_VSTO.Models
                 // A null display name gives one empty token. The empty string is contained in
                 // every address, so the loop below clears the mismatch.
                 senderInfoSplitted = emailProperties.sender.name != null ? emailProperties.sender.name.Split(' ') : "".Split(' ');
-                // MailAddress throws on a malformed sender address, which ends every later check
-                // through the catch below.
-                MailAddress mailAddress = new MailAddress(emailProperties.sender.email);
-                senderUser = mailAddress.User.ToLower();
+                // The user is the part before the @; an address without one, such as an Exchange
+                // one, is taken whole.
+                senderUser = emailProperties.sender.email.Split('@')[0].ToLower();
                 foreach (string str in senderInfoSplitted)
                 {
                     if (sender_info_mismatch)
@@ -69,7 +68,7 @@ namespace OutlookAddIn_VSTO.Models
                     foreach(DomainType domain in emailProperties.domains)
                     {
                         if(!domain.isPictureDomain && !domain.isSenderDomain &&
-                            domain.domain.ToLower().Contains(emailProperties.sender.email.Split('@')[1].ToLower()))
+                            domain.domain.ToLower().Contains(emailProperties.sender.email.Split('@').Last().ToLower()))
                         {
                             link_sender_domain_mismatch = false;
                         }
@@ -90,7 +89,7 @@ namespace OutlookAddIn_VSTO.Models
                 from_reply_to_mismatch = emailProperties.reply_to.Count > 0;
                 foreach (EmailAddressType item in emailProperties.reply_to)
                 {
-                    if (item.email == emailProperties.from.email || item.email.Split('@')[1].ToLower() == emailProperties.from.email.Split('@')[1].ToLower())
+                    if (item.email == emailProperties.from.email || item.email.Split('@').Last().ToLower() == emailProperties.from.email.Split('@').Last().ToLower())
                     {
                         from_reply_to_mismatch = false;
                     }
@@ -133,7 +132,7 @@ namespace OutlookAddIn_VSTO.Models
                 dmarc_fail = !emailProperties.dmarc;
                 foreach (var item in AddInSettings.Settings.ipOutOfRange)
                 {
-                    if (IpToNum(item.IpList[0]) < IpToNum(emailProperties.sender.ip) && IpToNum(item.IpList[1]) > IpToNum(emailProperties.sender.ip))
+                    if (IpToNum(item.IpList[0]) <= IpToNum(emailProperties.sender.ip) && IpToNum(item.IpList[1]) >= IpToNum(emailProperties.sender.ip))
                     {
                         ip_out_of_range = false;
                     }

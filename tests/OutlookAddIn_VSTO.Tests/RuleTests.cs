@@ -49,6 +49,8 @@ namespace OutlookAddIn_VSTO.Tests
             Assert.Equal("", OutlookHelperFunctions.CreateFilterStringForSearch(SearchMode.SearchByItem, "{\"doc\": []}", 90));
             Assert.Equal("", OutlookHelperFunctions.CreateFilterStringForSearch(SearchMode.SearchByItem, "not json", 90));
             Assert.Equal("", OutlookHelperFunctions.CreateFilterStringForSearch(SearchMode.SearchByItem, "{\"items\": []}", 90));
+            // An entry without its sender gives no filter rather than the part built before it.
+            Assert.Equal("", OutlookHelperFunctions.CreateFilterStringForSearch(SearchMode.SearchByItem, "{\"doc\": [{\"subject\": \"A\", \"sender\": {\"email\": \"a@x.example\"}}, {\"subject\": \"B\"}]}", 90));
         }
 
         private static ContentAnalysisRule Rule(bool inBody, bool inAttachment, object conditions) =>
@@ -59,7 +61,7 @@ namespace OutlookAddIn_VSTO.Tests
         [Fact]
         public void ContentRuleFiltersFollowTheOperatorsNotAndTheContentFlags()
         {
-            Assert.Equal("((urn:schemas:httpmail:to = 'a@x.example' OR \"http://schemas.microsoft.com/mapi/proptag/0x0EA6001F\" like 'a@x.example') OR (NOT(urn:schemas:httpmail:subject like 'Hi')))",
+            Assert.Equal("((urn:schemas:httpmail:to = 'a@x.example' OR \"http://schemas.microsoft.com/mapi/proptag/0x0EA6001F\" like 'a@x.example') OR (NOT(urn:schemas:httpmail:subject like '%Hi%')))",
                 Rule(false, false, new { op = "or", opd = new[] { Leaf("to", "eq", "a@x.example"), Leaf("subject", "contain", "Hi", true) } }).filterString);
             // A content leaf with neither place to search drops out of its "and".
             Assert.Equal("(urn:schemas:httpmail:subject = 'Hi')",
@@ -101,6 +103,12 @@ namespace OutlookAddIn_VSTO.Tests
             Assert.True(known.isSenderSafe);
             Assert.False(known.tags.first_time_seen);
             Assert.False(known.tags.link_sender_domain_mismatch);
+            Assert.False(known.tags.ip_out_of_range);
+            // An Exchange address, with no @, still lets every later sign be read.
+            known.sender.email = known.from.email = "/O=CONTOSO/OU=EXCHANGE/CN=RECIPIENTS/CN=COLLEAGUE";
+            known.reply_to.Add(new EmailAddressType { email = known.sender.email });
+            known.tags = new MailTags(known);
+            Assert.False(known.tags.from_reply_to_mismatch);
             Assert.False(known.tags.ip_out_of_range);
 
             JObject report = JObject.Parse(JsonConvert.SerializeObject(parcel, new JsonSerializerSettings { ContractResolver = ShouldSerializeContractResolver.Instance }));

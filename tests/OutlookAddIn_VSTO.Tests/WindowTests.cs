@@ -89,6 +89,16 @@ namespace OutlookAddIn_VSTO.Tests
             var values = XDocument.Load(dll + ".config").Descendants("setting").ToDictionary(s => (string)s.Attribute("name"), s => (string)s.Element("value"));
             Assert.Equal("http://127.0.0.1:5080/", values["DNSCyteQueryURL"]);
             Assert.Equal("installed-key", values["DNSCyteAPIKey"]);
+
+            // An empty value element is filled as well.
+            File.WriteAllText(dll + ".config", File.ReadAllText(dll + ".config").Replace("<value>installed-key</value>", "<value />"));
+            installer.Install(new Hashtable());
+            Assert.Equal("installed-key", (string)XDocument.Load(dll + ".config").Descendants("value").Last());
+
+            // A config file that cannot be written fails the installation, after the error is shown.
+            File.Delete(dll + ".config");
+            Assert.ThrowsAny<Exception>(() => outlook.Ui(() => installer.Install(new Hashtable())));
+            Assert.Contains(outlook.TakeMessageBoxes(), m => m.StartsWith("Failed to update the application configuration file"));
         }
 
         [Fact]
@@ -96,13 +106,31 @@ namespace OutlookAddIn_VSTO.Tests
         {
             outlook.SelectAndWait("Your parcel is waiting");
             Outlook.MailItem mail = outlook.Mail("Your parcel is waiting");
-            Outlook.Inspector inspector = outlook.Ui(() => outlook.Host.Open(mail));
-            Assert.True(outlook.WaitUntil(() => outlook.AddIn.InspectorWrappers.TryGetValue(inspector, out InspectorWrapper wrapper) && wrapper.InspectorAnalyserTaskPane.Visible));
-            var pane = (AnalyzerTaskPane)outlook.Ui(() => outlook.AddIn.InspectorWrappers[inspector].InspectorAnalyserTaskPane.Control);
-            Assert.Contains("notify@parcel-delivery.example", outlook.Text(outlook.Ui(() => pane.WebBrowserAnalyserTaskPane.Document), "sender-check"));
+            Outlook.MailItem known = outlook.Mail("Quarterly report");
+            // Two windows at once: each pane counts its own sender.
+            Outlook.Inspector[] inspectors = outlook.Ui(() => new[] { outlook.Host.Open(mail), outlook.Host.Open(known) });
+            string SenderCheck(Outlook.Inspector inspector) => outlook.Text(outlook.Ui(() => ((AnalyzerTaskPane)outlook.AddIn.InspectorWrappers[inspector].InspectorAnalyserTaskPane.Control).WebBrowserAnalyserTaskPane.Document), "sender-check");
+            Assert.True(outlook.WaitUntil(() => outlook.AddIn.InspectorWrappers.TryGetValue(inspectors[1], out InspectorWrapper wrapper) && wrapper.InspectorAnalyserTaskPane.Visible));
+            Assert.True(outlook.WaitUntil(() => SenderCheck(inspectors[1]).Contains("3 e-mails were received from colleague@contoso.example")), SenderCheck(inspectors[1]));
+            Assert.Contains("1 e-mails were received from notify@parcel-delivery.example", SenderCheck(inspectors[0]));
 
-            outlook.Ui(() => outlook.Host.Close(inspector));
-            Assert.True(outlook.WaitUntil(() => !outlook.AddIn.InspectorWrappers.ContainsKey(inspector)));
+            outlook.Ui(() => { foreach (Outlook.Inspector inspector in inspectors) outlook.Host.Close(inspector); });
+            Assert.True(outlook.WaitUntil(() => !outlook.AddIn.InspectorWrappers.ContainsKey(inspectors[0])));
+
+            // Without the settings, a pane shows the settings error instead of an analysis.
+            outlook.Ui(() =>
+            {
+                outlook.AddIn.AreSettingsLoaded = false;
+                try
+                {
+                    new AnalyzerTaskPane().InitializeAddin(mail);
+                }
+                finally
+                {
+                    outlook.AddIn.AreSettingsLoaded = true;
+                }
+            });
+            Assert.Equal(Literals.Literals.gettingSettingsErrorMessage, outlook.Text(outlook.SummaryPage, "add-in-error-result-div"));
         }
     }
 }
