@@ -99,46 +99,46 @@ namespace OutlookAddIn_VSTO
             {
                 // Assumes "assemblypath" holds the add-in assembly path; appending ".config" names
                 // its settings file beside it.
-                string targetDir = this.Context.Parameters["assemblypath"] + ".config";
+                string configFilePath = this.Context.Parameters["assemblypath"] + ".config";
 
                 XmlDocument doc = new XmlDocument();
-                doc.Load(targetDir);
-                XmlNode node = null;
+                doc.Load(configFilePath);
+                XmlNode configurationNode = null;
                 // The last matching child wins; no match leaves node null and nothing is saved.
                 foreach (XmlNode childNode in doc.ChildNodes)
                 {
                     if (childNode.Name == "configuration")
                     {
-                        node = childNode;
+                        configurationNode = childNode;
                     }
                 }
-                if (node != null)
+                if (configurationNode != null)
                 {
-                    XmlNode node2 = null;
-                    foreach (XmlNode childNode in node.ChildNodes)
+                    XmlNode userSettingsNode = null;
+                    foreach (XmlNode childNode in configurationNode.ChildNodes)
                     {
                         if (childNode.Name == "userSettings")
                         {
-                            node2 = childNode;
+                            userSettingsNode = childNode;
                         }
                     }
-                    if (node2 != null)
+                    if (userSettingsNode != null)
                     {
-                        XmlNode node3 = null;
-                        foreach (XmlNode childNode in node2.ChildNodes)
+                        XmlNode settingsNode = null;
+                        foreach (XmlNode childNode in userSettingsNode.ChildNodes)
                         {
                             if (childNode.Name == "OutlookAddIn_VSTO.Properties.Settings")
                             {
-                                node3 = childNode;
+                                settingsNode = childNode;
                             }
                         }
-                        // If the settings section is absent, node3 is null and this loop throws,
+                        // If the settings section is absent, settingsNode is null and this loop throws,
                         // which reaches the caller's catch.
-                        foreach (XmlNode node4 in node3.ChildNodes)
+                        foreach (XmlNode settingNode in settingsNode.ChildNodes)
                         {
-                            if (node4.Attributes != null)
+                            if (settingNode.Attributes != null)
                             {
-                                foreach (XmlAttribute att in node4.Attributes)
+                                foreach (XmlAttribute att in settingNode.Attributes)
                                 {
                                     // A setting is matched by any attribute whose value equals the
                                     // setting name.
@@ -148,10 +148,10 @@ namespace OutlookAddIn_VSTO
                                             // Assumes each setting element's first child is its
                                             // value element; its text replaces what it holds, so
                                             // an empty value element is filled too.
-                                            node4.ChildNodes[0].InnerText = DNSCYTEQUERYURL;
+                                            settingNode.ChildNodes[0].InnerText = DNSCYTEQUERYURL;
                                             break;
                                         case "DNSCyteAPIKey":
-                                            node4.ChildNodes[0].InnerText = DNSCYTEAPIKEY;
+                                            settingNode.ChildNodes[0].InnerText = DNSCYTEAPIKEY;
                                             break;
                                     }
 
@@ -163,7 +163,7 @@ namespace OutlookAddIn_VSTO
 
                     // Saving happens whenever a configuration root exists, even if no matching
                     // setting was changed.
-                    doc.Save(targetDir);
+                    doc.Save(configFilePath);
                 }
             }
             catch

@@ -141,7 +141,7 @@ namespace OutlookAddIn_VSTO
             get { return this.GetRibbonContextCollection<ThisRibbonCollection>(explorer); }
         }
 
-        internal Ribbon_Mail Ribbon1
+        internal Ribbon_Mail Ribbon_Mail
         {
             get { return this.GetRibbon<Ribbon_Mail>(); }
         }

@@ -129,7 +129,7 @@ namespace OutlookAddIn_VSTO
 
                     if (TriggerRibbonMailLoadEvent)
                     {
-                        Globals.Ribbons.Ribbon1.Ribbon_Mail_Load(null, null);
+                        Globals.Ribbons.Ribbon_Mail.Ribbon_Mail_Load(null, null);
 
                         // Delete old log files.
                         OutlookHelperFunctions.DeleteLogsCreatedBeforeDefinedWeekNumbers(

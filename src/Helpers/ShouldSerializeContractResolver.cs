@@ -31,11 +31,11 @@ namespace OutlookAddIn_VSTO.Helpers
                         // A false flag is omitted; only true indicators appear in the output.
                         return (bool)mailTags.GetType().GetProperty(property.PropertyName).GetValue(mailTags, null);
                     }
-                    else if (listProps_0.Contains(property.PropertyName))
+                    else if (intListProps.Contains(property.PropertyName))
                     {
                         return ((System.Collections.Generic.List<int>)mailTags.GetType().GetProperty(property.PropertyName).GetValue(mailTags, null)).Count > 0;
                     }
-                    else if (listProps_1.Contains(property.PropertyName))
+                    else if (stringListProps.Contains(property.PropertyName))
                     {
                         return ((System.Collections.Generic.List<string>)mailTags.GetType().GetProperty(property.PropertyName).GetValue(mailTags, null)).Count > 0;
                     }
@@ -75,7 +75,7 @@ namespace OutlookAddIn_VSTO.Helpers
         /// <summary>
         /// Names listed here must be List&lt;int&gt; properties.
         /// </summary>
-        readonly string[] listProps_0 = {
+        readonly string[] intListProps = {
                         "link_mismatch",
                         "links_in_pictures",
                         "suspicious_domains_by_extension",
@@ -87,7 +87,7 @@ namespace OutlookAddIn_VSTO.Helpers
         /// <summary>
         /// Names listed here must be List&lt;string&gt; properties.
         /// </summary>
-        readonly string[] listProps_1 = {
+        readonly string[] stringListProps = {
                         "suspicious_words_in_mail",
                         "risky_url_by_words",
                     };

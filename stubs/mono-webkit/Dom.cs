@@ -13,27 +13,27 @@ namespace Mono.WebKit
 {
     public abstract class Node : INode
     {
-        public virtual INode AppendChild(INode child) => throw NS();
-        public virtual INode Parent => throw NS();
-        public void AttachEventHandler(string eventName, Delegate handler) => throw NS();
-        public void AttachEventHandler(string eventName, EventHandler handler) => throw NS();
-        public void DetachEventHandler(string eventName, Delegate handler) => throw NS();
-        public void DetachEventHandler(string eventName, EventHandler handler) => throw NS();
-        public void FireEvent(string eventName) => throw NS();
-        public INode InsertBefore(INode newChild, INode refChild) => throw NS();
-        public INode RemoveChild(INode child) => throw NS();
-        public INode ReplaceChild(INode newChild, INode oldChild) => throw NS();
-        public IntPtr AccessibleObject => throw NS();
-        public IAttributeCollection Attributes => throw NS();
-        public INodeList ChildNodes => throw NS();
-        public INode FirstChild => throw NS();
-        public INode LastChild => throw NS();
-        public string LocalName => throw NS();
-        public INode Next => throw NS();
-        public INode Previous => throw NS();
-        public IDocument Owner => throw NS();
-        public NodeType Type => throw NS();
-        public string Value { get => throw NS(); set => throw NS(); }
+        public virtual INode AppendChild(INode child) => throw NotSupported();
+        public virtual INode Parent => throw NotSupported();
+        public void AttachEventHandler(string eventName, Delegate handler) => throw NotSupported();
+        public void AttachEventHandler(string eventName, EventHandler handler) => throw NotSupported();
+        public void DetachEventHandler(string eventName, Delegate handler) => throw NotSupported();
+        public void DetachEventHandler(string eventName, EventHandler handler) => throw NotSupported();
+        public void FireEvent(string eventName) => throw NotSupported();
+        public INode InsertBefore(INode newChild, INode refChild) => throw NotSupported();
+        public INode RemoveChild(INode child) => throw NotSupported();
+        public INode ReplaceChild(INode newChild, INode oldChild) => throw NotSupported();
+        public IntPtr AccessibleObject => throw NotSupported();
+        public IAttributeCollection Attributes => throw NotSupported();
+        public INodeList ChildNodes => throw NotSupported();
+        public INode FirstChild => throw NotSupported();
+        public INode LastChild => throw NotSupported();
+        public string LocalName => throw NotSupported();
+        public INode Next => throw NotSupported();
+        public INode Previous => throw NotSupported();
+        public IDocument Owner => throw NotSupported();
+        public NodeType Type => throw NotSupported();
+        public string Value { get => throw NotSupported(); set => throw NotSupported(); }
         public event NodeEventHandler DoubleClick, KeyDown, KeyPress, KeyUp, MouseDown, MouseEnter, MouseLeave, MouseMove, MouseOver, MouseUp, OnBlur, OnFocus;
         public event NodeEventHandler Click;
         protected void RaiseClick() => Click?.Invoke(this, new NodeEventArgs(this));
@@ -43,7 +43,7 @@ namespace Mono.WebKit
     public class Elements : List<IElement>, IElementCollection
     {
         public Elements(IEnumerable<IElement> items) : base(items) { }
-        INode INodeList.this[int index] { get => this[index]; set => throw NS(); }
+        INode INodeList.this[int index] { get => this[index]; set => throw NotSupported(); }
     }
 
     public class Document : Node, IDocument
@@ -80,33 +80,33 @@ namespace Mono.WebKit
         public IElement Active => active ?? Body;
         public IElement Body { get { lock (Sync) return Wrap(AllNodes.FirstOrDefault(n => n.Name == "body")); } }
         public IElement DocumentElement { get { lock (Sync) return Wrap(AllNodes.FirstOrDefault(n => n.Name == "html")); } }
-        public string Title { get { lock (Sync) return WebUtility.HtmlDecode(AllNodes.FirstOrDefault(n => n.Name == "title")?.InnerText ?? ""); } set => throw NS(); }
+        public string Title { get { lock (Sync) return WebUtility.HtmlDecode(AllNodes.FirstOrDefault(n => n.Name == "title")?.InnerText ?? ""); } set => throw NotSupported(); }
         public IElement GetElementById(string id) { lock (Sync) return Wrap(AllNodes.FirstOrDefault(n => n.GetAttributeValue("id", null) == id)); }
         public IElement CreateElement(string tagName) { lock (Sync) return Wrap(Html.CreateElement(tagName.ToLowerInvariant())); }
         public IElementCollection GetElementsByTagName(string id) { lock (Sync) return new Elements(AllNodes.Where(n => n.Name == id.ToLowerInvariant()).Select(Wrap)); }
 
-        public IAttribute CreateAttribute(string name) => throw NS();
-        public IElement GetElement(int x, int y) => throw NS();
-        public string InvokeScript(string script) => throw NS();
-        public void Write(string text) => throw NS();
-        public string ActiveLinkColor { get => throw NS(); set => throw NS(); }
-        public IElementCollection Anchors => throw NS();
-        public IElementCollection Applets => throw NS();
-        public string BackColor { get => throw NS(); set => throw NS(); }
-        public string Background { get => throw NS(); set => throw NS(); }
-        public string Charset { get => throw NS(); set => throw NS(); }
-        public string Cookie { get => throw NS(); set => throw NS(); }
-        public IDocumentType DocType => throw NS();
-        public string Domain => throw NS();
-        public string ForeColor { get => throw NS(); set => throw NS(); }
-        public IElementCollection Forms => throw NS();
-        public IElementCollection Images => throw NS();
-        public IDOMImplementation Implementation => throw NS();
-        public string LinkColor { get => throw NS(); set => throw NS(); }
-        public IElementCollection Links => throw NS();
-        public IStylesheetList Stylesheets => throw NS();
-        public string VisitedLinkColor { get => throw NS(); set => throw NS(); }
-        public IWindow Window => throw NS();
+        public IAttribute CreateAttribute(string name) => throw NotSupported();
+        public IElement GetElement(int x, int y) => throw NotSupported();
+        public string InvokeScript(string script) => throw NotSupported();
+        public void Write(string text) => throw NotSupported();
+        public string ActiveLinkColor { get => throw NotSupported(); set => throw NotSupported(); }
+        public IElementCollection Anchors => throw NotSupported();
+        public IElementCollection Applets => throw NotSupported();
+        public string BackColor { get => throw NotSupported(); set => throw NotSupported(); }
+        public string Background { get => throw NotSupported(); set => throw NotSupported(); }
+        public string Charset { get => throw NotSupported(); set => throw NotSupported(); }
+        public string Cookie { get => throw NotSupported(); set => throw NotSupported(); }
+        public IDocumentType DocType => throw NotSupported();
+        public string Domain => throw NotSupported();
+        public string ForeColor { get => throw NotSupported(); set => throw NotSupported(); }
+        public IElementCollection Forms => throw NotSupported();
+        public IElementCollection Images => throw NotSupported();
+        public IDOMImplementation Implementation => throw NotSupported();
+        public string LinkColor { get => throw NotSupported(); set => throw NotSupported(); }
+        public IElementCollection Links => throw NotSupported();
+        public IStylesheetList Stylesheets => throw NotSupported();
+        public string VisitedLinkColor { get => throw NotSupported(); set => throw NotSupported(); }
+        public IWindow Window => throw NotSupported();
         public event EventHandler LoadStopped;
     }
 
@@ -177,24 +177,24 @@ namespace Mono.WebKit
         public IElementCollection All { get { lock (Document.Sync) return new Elements(N.Descendants().Select(document.Wrap).Where(e => e != null)); } }
         public IElementCollection GetElementsByTagName(string id) { lock (Document.Sync) return new Elements(N.Descendants(id.ToLowerInvariant()).Select(document.Wrap)); }
 
-        public void Blur() => throw NS();
-        public void Focus() => throw NS();
-        public void ScrollIntoView(bool alignWithTop) => throw NS();
-        public int ClientHeight => throw NS();
-        public int ClientWidth => throw NS();
-        public System.IO.Stream ContentStream => throw NS();
-        public bool Disabled { get => throw NS(); set => throw NS(); }
-        public int OffsetHeight => throw NS();
-        public int OffsetLeft => throw NS();
-        public IElement OffsetParent => throw NS();
-        public int OffsetTop => throw NS();
-        public int OffsetWidth => throw NS();
-        public string OuterHTML { get => throw NS(); set => throw NS(); }
-        public string OuterText { get => throw NS(); set => throw NS(); }
-        public int ScrollHeight => throw NS();
-        public int ScrollLeft { get => throw NS(); set => throw NS(); }
-        public int ScrollTop { get => throw NS(); set => throw NS(); }
-        public int ScrollWidth => throw NS();
-        public int TabIndex { get => throw NS(); set => throw NS(); }
+        public void Blur() => throw NotSupported();
+        public void Focus() => throw NotSupported();
+        public void ScrollIntoView(bool alignWithTop) => throw NotSupported();
+        public int ClientHeight => throw NotSupported();
+        public int ClientWidth => throw NotSupported();
+        public System.IO.Stream ContentStream => throw NotSupported();
+        public bool Disabled { get => throw NotSupported(); set => throw NotSupported(); }
+        public int OffsetHeight => throw NotSupported();
+        public int OffsetLeft => throw NotSupported();
+        public IElement OffsetParent => throw NotSupported();
+        public int OffsetTop => throw NotSupported();
+        public int OffsetWidth => throw NotSupported();
+        public string OuterHTML { get => throw NotSupported(); set => throw NotSupported(); }
+        public string OuterText { get => throw NotSupported(); set => throw NotSupported(); }
+        public int ScrollHeight => throw NotSupported();
+        public int ScrollLeft { get => throw NotSupported(); set => throw NotSupported(); }
+        public int ScrollTop { get => throw NotSupported(); set => throw NotSupported(); }
+        public int ScrollWidth => throw NotSupported();
+        public int TabIndex { get => throw NotSupported(); set => throw NotSupported(); }
     }
 }

@@ -17,7 +17,7 @@ namespace Mono.WebKit
     /// </summary>
     public class WebBrowser : IWebBrowser, INavigation
     {
-        internal static System.Exception NS() => new NotSupportedException("Not supported by the mono-webkit stand-in");
+        internal static System.Exception NotSupported() => new NotSupportedException("Not supported by the mono-webkit stand-in");
 
         Control host;
         Canvas canvas;
@@ -38,8 +38,8 @@ namespace Mono.WebKit
         internal Document CurrentDocument => document;
         public INavigation Navigation => this;
         public bool Initialized => host != null;
-        public bool Offline { get => false; set => throw NS(); }
-        public IWindow Window => throw NS();
+        public bool Offline { get => false; set => throw NotSupported(); }
+        public IWindow Window => throw NotSupported();
 
         public void Go(string url)
         {
@@ -90,15 +90,15 @@ namespace Mono.WebKit
         public void Resize(int width, int height) { }
         public void Shutdown() => navigation++;
 
-        public void ExecuteScript(string script) => throw NS();
-        public void Render(byte[] data) => throw NS();
-        public void Render(string html) => throw NS();
-        public void Render(string html, string uri, string contentType) => throw NS();
-        public bool Back() => throw NS();
-        public bool Forward() => throw NS();
-        public void Go(int index) => throw NS();
-        public void Go(int index, bool relative) => throw NS();
-        public void Home() => throw NS();
+        public void ExecuteScript(string script) => throw NotSupported();
+        public void Render(byte[] data) => throw NotSupported();
+        public void Render(string html) => throw NotSupported();
+        public void Render(string html, string uri, string contentType) => throw NotSupported();
+        public bool Back() => throw NotSupported();
+        public bool Forward() => throw NotSupported();
+        public void Go(int index) => throw NotSupported();
+        public void Go(int index, bool relative) => throw NotSupported();
+        public void Home() => throw NotSupported();
         // Mono's control reloads whenever a parent's Enabled changes (a modal dialog opens), and
         // forgets that its document is ready first. Internet Explorer keeps the page there, so the
         // page is only redrawn, with its DOM kept, and the control told that it is still ready.
@@ -109,9 +109,9 @@ namespace Mono.WebKit
             // A message box shown from another thread changes Enabled there: redraw on the UI thread.
             Changed(document);
         }
-        public bool CanGoBack => throw NS();
-        public bool CanGoForward => throw NS();
-        public int HistoryCount => throw NS();
+        public bool CanGoBack => throw NotSupported();
+        public bool CanGoForward => throw NotSupported();
+        public int HistoryCount => throw NotSupported();
 
         public event AlertEventHandler Alert;
         public event ContextMenuEventHandler ContextMenuShown;

@@ -84,7 +84,7 @@ namespace OutlookAddIn_VSTO.Tests
             {
                 File.WriteAllText(itemsToDelete, "[{\"subject\": \"Weekly digest\", \"sender\": {\"email\": \"digest@shop.example\"}}]");
                 // One tick of the tracking timer, dispatched from the message loop as the timer does.
-                outlook.Host.Window.BeginInvoke(new Action(() => typeof(Ribbon_Mail).GetMethod("AddinTrackingTimer_OnTimedEvent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Globals.Ribbons.Ribbon1, new object[] { null, EventArgs.Empty })));
+                outlook.Host.Window.BeginInvoke(new Action(() => typeof(Ribbon_Mail).GetMethod("AddinTrackingTimer_OnTimedEvent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Globals.Ribbons.Ribbon_Mail, new object[] { null, EventArgs.Empty })));
 
                 Assert.True(outlook.WaitUntil(() => outlook.Stored("tracking.json").Count > 0));
                 var keepAlive = outlook.Stored("tracking.json").Last();

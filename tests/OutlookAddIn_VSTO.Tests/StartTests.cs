@@ -26,8 +26,8 @@ namespace OutlookAddIn_VSTO.Tests
 
             // The first selection loads the ribbon with the settings the server gave.
             outlook.SelectAndWait("Quarterly report");
-            Assert.Equal("Threat Analyzer", outlook.Ui(() => Globals.Ribbons.Ribbon1.groupRibbon.Label));
-            Assert.True(outlook.Ui(() => Globals.Ribbons.Ribbon1.addinTrackingTimer.Enabled));
+            Assert.Equal("Threat Analyzer", outlook.Ui(() => Globals.Ribbons.Ribbon_Mail.groupRibbon.Label));
+            Assert.True(outlook.Ui(() => Globals.Ribbons.Ribbon_Mail.addinTrackingTimer.Enabled));
         }
     }
 }
