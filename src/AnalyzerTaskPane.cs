@@ -586,8 +586,7 @@ namespace OutlookAddIn_VSTO
             try
             {
                 _summary.IsSenderInExceptionList = _emailProperties.isSenderSafe;
-                // IsSPFFail is simply the inverse of spf.
-                _summary.IsSPFFail = (_emailProperties.spf ? 0 : 1) != 0;
+                _summary.IsSPFFail = !_emailProperties.spf;
                 if (_emailProperties.links.Count == 0 && _emailProperties.attachments.Count == 0)
                 {
                     _summary.AreAttachmentAndLinkNotExist = true;
@@ -625,17 +624,17 @@ namespace OutlookAddIn_VSTO
                 }
                 // Needs more than one match in the period; a count of exactly 1 counts as not
                 // received before.
-                _summary.IsAnyEmailReceivedFromThisSenderBefore = ((_emailProperties.sender.seen_count_in_time_period > 1) ? 1 : 0) != 0;
+                _summary.IsAnyEmailReceivedFromThisSenderBefore = _emailProperties.sender.seen_count_in_time_period > 1;
                 _summary.IsSenderInfoMismatchTagExist = _emailProperties.tags.sender_info_mismatch;
                 _summary.IsLinkSenderDomainMismatchTagExist = _emailProperties.tags.link_sender_domain_mismatch;
                 _summary.IsSuspiciousAttachmentExisted = _emailProperties.tags.suspicious_attachments.Count != 0 || _emailProperties.tags.suspicious_attachments_by_commands.Count != 0;
                 _summary.AreMismatchTagsExist = (_summary.IsSenderInfoMismatchTagExist && _summary.IsLinkSenderDomainMismatchTagExist);
-                _summary.IsSuspiciousWordExist = (_emailProperties.suspicious_words.Count == 0 ? 0 : 1) != 0;
+                _summary.IsSuspiciousWordExist = _emailProperties.suspicious_words.Count != 0;
                 _summary.AreToAndFromSame = _emailProperties.tags.to_and_from_same;
                 _summary.IsFromReplyToMismatchTagExist = _emailProperties.tags.from_reply_to_mismatch;
                 _summary.AreToAndCcEmpty = _emailProperties.tags.to_and_cc_empty;
-                _summary.IsSuspiciousCharacterInDomainExist = (_emailProperties.tags.suspicious_character_in_domain.Count == 0 ? 0 : 1) != 0;
-                _summary.IsSuspiciousCharacterInFromOrToFieldsExist = (_emailProperties.tags.suspicious_character_in_from_to.Count == 0 ? 0 : 1) != 0;
+                _summary.IsSuspiciousCharacterInDomainExist = _emailProperties.tags.suspicious_character_in_domain.Count != 0;
+                _summary.IsSuspiciousCharacterInFromOrToFieldsExist = _emailProperties.tags.suspicious_character_in_from_to.Count != 0;
 
                 ShowAddInSummaryOnTaskPane();
             }

@@ -65,8 +65,8 @@ namespace OutlookAddIn_VSTO.Models
                         text = file.ReadToEnd();
                     }
                     OutlookHelperFunctions.CreateDetailLogs("AddInSettingsProperties.GetSettingsFromJsonFile -> Addin settings are taken from json file as: " + text);
-                    // The four-argument constructor is not shown here; it receives the raw file
-                    // text, so any parsing or validation happens there.
+                    // The four-argument constructor receives the raw file text, so any parsing or
+                    // validation happens there.
                     AddInSettingsProperties addInSettings = new AddInSettingsProperties(text, "", "", false);
                     // The display name is read from the static AddInSettings.Settings, not from
                     // the addInSettings object just built; an empty agentDisplayName falls back to
@@ -119,9 +119,8 @@ namespace OutlookAddIn_VSTO.Models
                     OutlookHelperFunctions.CreateDetailLogs("AddInSettingsProperties.SaveSettingsToJsonFile -> (SaveAnalysisToJsonFile) selected item changed while analysis.");
                 }
             }
-            catch (Exception ex)
+            catch (Exception exception)
             {
-                Exception exception = ex;
                 Globals.ThisAddIn.Logger.Error("AddInSettingsProperties.SaveSettingsToJsonFile Function - Exception: " + exception.Message + ((exception.InnerException != null) ? (" - Inner Exception: " + exception.InnerException.Message) : ""));
             }
         }
