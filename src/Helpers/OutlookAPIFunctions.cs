@@ -10,8 +10,8 @@ using System.Net.Security;
 namespace OutlookAddIn_VSTO.Helpers
 {
     /// <summary>
-    /// The calls to the add-in's web service (the contract is in API.md), all through
-    /// WebClientRequest. Answers are returned as compact JSON text.
+    /// The calls to the add-in's web service, all through WebClientRequest. Answers are returned
+    /// as compact JSON text.
     /// </summary>
     public static class OutlookAPIFunctions
     {

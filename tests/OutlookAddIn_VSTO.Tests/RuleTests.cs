@@ -13,7 +13,7 @@ using Xunit;
 namespace OutlookAddIn_VSTO.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on: search filters, content rules, mail tags, settings from the
+    /// The rules the analysis rests on: search filters, content rules, mail tags, settings from the
     /// service, and the INI file.
     /// </summary>
     [Collection("Outlook")]

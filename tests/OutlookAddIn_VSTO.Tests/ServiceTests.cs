@@ -8,7 +8,7 @@ using Xunit;
 namespace OutlookAddIn_VSTO.Tests
 {
     /// <summary>
-    /// The jobs that talk to the web service's replacement: report, safe-sender request, the
+    /// What talks to the web service's replacement: report, safe-sender request, the
     /// tracking timer and the content rules.
     /// </summary>
     [Collection("Outlook")]
