@@ -138,7 +138,7 @@ namespace OutlookAddIn_VSTO
                         OutlookHelperFunctions.DeleteSavedAnalyzedItemsCreatedBeforeDefinedWeekNumbers(AnalyzedEmailsPath, 2);
                         // Delete old sender counts.
                         OutlookHelperFunctions.DeleteSavedSenderCountsCreatedBeforeDefinedWeekNumbers(SenderCountsPath, 2);
-                        // The module between AnalyzedEmailsPath and SenderCountsPathchecks the count and
+                        // The module between AnalyzedEmailsPath and SenderCountsPath checks the count and
                         // maintains the sync between the two.
                         OutlookHelperFunctions.DeleteSavedAnalyzedItemsAndSenderCounts(AnalyzedEmailsPath, SenderCountsPath);
 
